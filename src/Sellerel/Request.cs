@@ -22,7 +22,7 @@ namespace Sellerel
 
         }
 
-        public Request secure(bool secure)
+        public Request secure(bool secure = true)
         {
             this._secure = secure;
             return this;

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using FIO.Commons.Components;
-using Sybelor.Enums;
 using Sybelor.Internals;
 
 namespace FIO.Commons.Models {

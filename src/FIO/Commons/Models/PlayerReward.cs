@@ -1,5 +1,4 @@
 using FIO.Commons.Components;
-using Sybelor.Enums;
 using Sybelor.Internals;
 
 namespace FIO.Commons.Models {

@@ -9,6 +9,7 @@ namespace FIO.Frogs.Enums
     {
         idle,
         collecting = 2,
-        returning = 3
+        returning = 3,
+        none
     }
 }

@@ -92,7 +92,7 @@ namespace FIO.Server.Components
 						UIManager.instance.Lobby_ResetGameToken();
 					}
 					// Room data is requested after every successful connect, including reconnects.
-					subServerClient.PrepareAndSendOperationRequest(OperationCode.getRoomData);
+					subServerClient.PrepareAndSendOperationRequest(OperationCode.getRoomData, Channel.reliable);
 				},
 				10,
 				(string error) => {

@@ -1,8 +1,5 @@
-using Sellerel.Types;
 using FIO.Commons;
-using FIO.Commons.Classes;
 using FIO.Commons.Components;
-using FIO.Commons.Constants;
 using FIO.Commons.Helpers;
 using FIO.Commons.Models;
 using FIO.Flies.Helpers;
@@ -765,6 +762,7 @@ namespace FIO.Server.Components
                 sendReliableFlyData();
                 UpdateLiveRanking();
                 RevengeCleanup();
+                UpdatePeerCount();
             }
 
             //Garbage collect

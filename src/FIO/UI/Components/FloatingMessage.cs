@@ -1,7 +1,6 @@
 using UnityEngine;
 
 using UnityEngine.UI;
-using FIO.Utils;
 
 namespace FIO.UI.Components
 {

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using UnityEngine;
 
 using UnityEngine.UI;
-using FIO.Utils;
 
 namespace FIO.UI.Components
 {

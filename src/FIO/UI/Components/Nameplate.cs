@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 
-using FIO.Server.Models;
 
 namespace FIO.UI.Components
 {
