@@ -105,6 +105,12 @@ namespace StandIn
                 foreach (var item in list) copy.Add(CopyValue(item, map, depth));
                 return copy;
             }
+            if (v is UnityEngine.Events.UnityEvent e)
+            {
+                var events = (UnityEngine.Events.UnityEvent)Activator.CreateInstance(t, true);
+                e.CopyTo(events, o => (UnityEngine.Object)CopyValue(o, map, depth));
+                return events;
+            }
             if (t.IsClass && UserSerializable(t) && depth < 10)
             {
                 var copy = Activator.CreateInstance(t, true);

@@ -18,6 +18,12 @@ namespace UnityEngine.Events
         public void RemoveListener(UnityAction call) { listeners.Remove(call); }
         public void RemoveAllListeners() { listeners.Clear(); }
         public void Invoke() { foreach (var l in listeners.ToArray()) l(); }
+        /// <summary>Instantiate keeps a prefab's listeners, retargeted to the clone's objects.</summary>
+        internal void CopyTo(UnityEvent copy, Func<Object, Object> remap)
+        {
+            foreach (var l in listeners)
+                copy.listeners.Add(l.Target is Object o ? (UnityAction)Delegate.CreateDelegate(typeof(UnityAction), remap(o), l.Method) : l);
+        }
     }
 
     [Serializable]
