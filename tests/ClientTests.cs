@@ -1,14 +1,11 @@
 using System;
 using System.Collections.Generic;
-using System.Net;
-using System.Net.Sockets;
 using System.Threading;
 using FIO.Commons.Components;
 using FIO.Commons.Models;
 using FIO.Server.Components;
 using FIO.Server.PeerHandlers.Client;
 using FIO.UI.Components;
-using Portal;
 using StandIn;
 using Start;
 using Sybelor;
@@ -18,25 +15,20 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>The client scene against a portal on a free port; web requests are real, so frames are stepped with a short real pause.</summary>
-    public class ClientTests : SceneTest
+    /// <summary>The client scene against the portal; web requests are real, so frames are stepped with a short real pause.</summary>
+    public class ClientTests : SceneTest, IClassFixture<PortalFixture>
     {
-        readonly PortalServer portal = new PortalServer();
+        readonly string originalRoot = Environment.GetEnvironmentVariable("UNITY_WEB_ROOT");
 
-        public ClientTests()
+        public ClientTests(PortalFixture fixture)
         {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            portal.Start(port);
-            Environment.SetEnvironmentVariable("UNITY_WEB_ROOT", portal.BaseUrl);
+            Environment.SetEnvironmentVariable("UNITY_WEB_ROOT", fixture.Portal.BaseUrl);
         }
 
         public override void Dispose()
         {
             base.Dispose();
-            portal.Stop();
+            Environment.SetEnvironmentVariable("UNITY_WEB_ROOT", originalRoot);
         }
 
         static bool Until(Func<bool> condition, int frames = 1200)
