@@ -87,8 +87,8 @@ namespace UnityEngine
         public static bool runInBackground { get; set; }
         public static bool isEditor => false;
         public static RuntimePlatform platform => RuntimePlatform.LinuxPlayer;
-        /// <summary>data/SCENE under the working directory.</summary>
-        public static string dataPath => Path.Combine(Directory.GetCurrentDirectory(), "data", Engine.Scene);
+        /// <summary>data/SCENE under the working directory; it exists, as a player's data folder does.</summary>
+        public static string dataPath => Directory.CreateDirectory(Path.Combine(Directory.GetCurrentDirectory(), "data", Engine.Scene)).FullName;
         public static string persistentDataPath => dataPath;
         public static string version => "1.0";
         public static void Quit() { Engine.quitRequested = true; }
