@@ -42,9 +42,9 @@ namespace Start
             clientServer.ui = ui;
             clientServer.ground = NewSprite("Ground", go.transform).gameObject;
             clientServer.wall = NewSprite("Wall", go.transform).gameObject;
-            clientServer.subServerClient = Part("SubServerClient", go.transform).AddComponent<Client>();
+            clientServer.subServerClient = Child("SubServerClient", go.transform).AddComponent<Client>();
             clientServer.subServerClient.description = "Sub server client";
-            clientServer.subServerClient.networkConfig = new GameObject("NetworkConfig").AddComponent<NetworkConfig>();
+            clientServer.subServerClient.networkConfig = NewNetworkConfig();
             go.SetActive(true);
             built = true;
         }
@@ -71,7 +71,7 @@ namespace Start
             game.mapIconStar = new Sprite();
 
             var root = Inactive("MainCameraRoot");
-            var cameraObject = Part("MainCamera", root.transform);
+            var cameraObject = Child("MainCamera", root.transform);
             cameraObject.tag = "MainCamera";
             game.mainCameraRoot = root.transform;
             game.mainCameraCamera = cameraObject.AddComponent<UnityEngine.Camera>();
@@ -120,9 +120,9 @@ namespace Start
             frog.loopAudioSource.clip = new AudioClip();
             frog.loopAudioSource.loop = true;
             frog.oneShotAudioSource = go.AddComponent<AudioSource>();
-            frog.body = Part("Body", go.transform).transform;
+            frog.body = Child("Body", go.transform).transform;
             frog.shadow = NewSprite("Shadow", go.transform).transform;
-            frog.tongueRotator = Part("TongueRotator", go.transform).transform;
+            frog.tongueRotator = Child("TongueRotator", go.transform).transform;
             frog.tongueBase = NewSprite("TongueBase", frog.tongueRotator).transform;
             frog.tongueTip = NewSprite("TongueTip", frog.tongueRotator).transform;
             return go;
@@ -200,7 +200,7 @@ namespace Start
             ui.lobby = NewPanel("Lobby", t);
             Transform lobby = ui.lobby.transform;
             ui.lobbyPlayer = NewLabel("LobbyPlayer", lobby);
-            ui.lobbyFrogs = Part("LobbyFrogs", lobby).transform;
+            ui.lobbyFrogs = Child("LobbyFrogs", lobby).transform;
             ui.lobbyQuests = NewLabel("LobbyQuests", lobby);
             ui.lobbyRewards = NewLabel("LobbyRewards", lobby);
             ui.lobbySummaryTopLine = NewLabel("SummaryTopLine", lobby);
@@ -211,7 +211,7 @@ namespace Start
             var card = ClientPrefab("FrogCard").AddComponent<UIFrog>();
             card.button = card.gameObject.AddComponent<Button>();
             card.buttonText = card.gameObject.AddComponent<Text>();
-            card.frogImage = Part("FrogImage", card.transform).AddComponent<Image>();
+            card.frogImage = Child("FrogImage", card.transform).AddComponent<Image>();
             ui.lobbyFrogPrefab = card.gameObject;
             foreach (string name in FrogAssetNames)
             {
@@ -223,7 +223,7 @@ namespace Start
             ui.scoreMessages = NewMessageQueue("ScoreMessages", ui.scorePanel.transform, FloatingMessageQueueDirection.up);
             ui.multiplierPanel = NewPanel("MultiplierHud", t);
             ui.multiplierText = NewLabel("Multiplier", ui.multiplierPanel.transform);
-            ui.multiplierLifetime = Part("MultiplierLifetime", ui.multiplierPanel.transform).AddComponent<Image>();
+            ui.multiplierLifetime = Child("MultiplierLifetime", ui.multiplierPanel.transform).AddComponent<Image>();
             ui.multiplierMessages = NewMessageQueue("MultiplierMessages", ui.multiplierPanel.transform, FloatingMessageQueueDirection.up);
             ui.centralMessages = NewMessageQueue("CentralMessages", t, FloatingMessageQueueDirection.down);
             var floating = ClientPrefab("FloatingMessage").AddComponent<FloatingMessage>();
@@ -233,7 +233,7 @@ namespace Start
 
             ui.liveRanking = NewPanel("LiveRanking", t);
             ui.liveRankingPosition = NewLabel("Rank", ui.liveRanking.transform);
-            ui.liveRankingData = Part("LiveRankingRows", ui.liveRanking.transform).transform;
+            ui.liveRankingData = Child("LiveRankingRows", ui.liveRanking.transform).transform;
             var rankingRow = ClientPrefab("LiveRankingRow").AddComponent<LiveRankingDataEntry>();
             rankingRow.pos = NewLabel("RankPosition", rankingRow.transform);
             rankingRow.playername = NewLabel("RankName", rankingRow.transform);
@@ -252,16 +252,16 @@ namespace Start
                 NewButton("Emoticon" + i, ui.emoticonMenu.transform, () => ui.EmoticonsMenu_Send(index));
             }
             NewButton("EmoticonMenuClose", ui.emoticonMenu.transform, ui.EmoticonsMenu_Close);
-            ui.emoticonLiveEntries = Part("EmoticonLive", t).transform;
+            ui.emoticonLiveEntries = Child("EmoticonLive", t).transform;
             var liveEntry = ClientPrefab("EmoticonLiveEntry").AddComponent<EmoticonLiveEntry>();
             liveEntry.canvasGroup = liveEntry.gameObject.AddComponent<CanvasGroup>();
             liveEntry.playername = NewLabel("EmoticonPlayer", liveEntry.transform);
-            liveEntry.emoticon = Part("EmoticonImage", liveEntry.transform).AddComponent<Image>();
+            liveEntry.emoticon = Child("EmoticonImage", liveEntry.transform).AddComponent<Image>();
             liveEntry.text = NewLabel("EmoticonText", liveEntry.transform);
             ui.emoticonLiveEntryPrefab = liveEntry.gameObject;
             var bubble = ClientPrefab("Emoticon").AddComponent<Emoticon>();
             bubble.canvasGroup = bubble.gameObject.AddComponent<CanvasGroup>();
-            bubble.emoticon = Part("EmoticonImage", bubble.transform).AddComponent<Image>();
+            bubble.emoticon = Child("EmoticonImage", bubble.transform).AddComponent<Image>();
             bubble.text = NewLabel("EmoticonBubble", bubble.transform);
             ui.emoticon = bubble.gameObject;
 
@@ -283,10 +283,10 @@ namespace Start
             foreach (LeaderboardType type in System.Enum.GetValues(typeof(LeaderboardType)))
             {
                 string name = char.ToUpper(type.ToString()[0]) + type.ToString().Substring(1);
-                var leaderboard = Part(name + "Leaderboard", players.transform).AddComponent<Leaderboard>();
+                var leaderboard = Child(name + "Leaderboard", players.transform).AddComponent<Leaderboard>();
                 leaderboard.type = type;
                 leaderboard.header = NewLabel(name + "Header", leaderboard.transform);
-                leaderboard.data = Part(name + "Rows", leaderboard.transform).AddComponent<VerticalLayoutGroup>();
+                leaderboard.data = Child(name + "Rows", leaderboard.transform).AddComponent<VerticalLayoutGroup>();
                 leaderboard.pageStart = NewButton(name + "Start", leaderboard.transform, leaderboard.StartPage);
                 leaderboard.pageEnd = NewButton(name + "End", leaderboard.transform, leaderboard.EndPage);
                 leaderboard.pagePrev = NewButton(name + "Prev", leaderboard.transform, leaderboard.PrevPage);
@@ -301,13 +301,13 @@ namespace Start
             ui.playerProfileName = NewLabel("ProfileName", profile);
             ui.playerProfileRanks = NewLabel("ProfileRanks", profile);
             ui.playerProfileStats = NewLabel("ProfileStats", profile);
-            ui.playerProfileFrogs = Part("ProfileFrogs", profile).transform;
+            ui.playerProfileFrogs = Child("ProfileFrogs", profile).transform;
             var frogListEntry = ClientPrefab("FrogListEntry").AddComponent<FrogListEntry>();
             frogListEntry.canvasGroup = frogListEntry.gameObject.AddComponent<CanvasGroup>();
-            frogListEntry.thumbnail = Part("Thumbnail", frogListEntry.transform).AddComponent<Image>();
+            frogListEntry.thumbnail = Child("Thumbnail", frogListEntry.transform).AddComponent<Image>();
             ui.frogListEntryPrefab = frogListEntry.gameObject;
-            var games = Part("ProfileGames", profile).AddComponent<GameList>();
-            games.data = Part("GamesRows", games.transform).AddComponent<VerticalLayoutGroup>();
+            var games = Child("ProfileGames", profile).AddComponent<GameList>();
+            games.data = Child("GamesRows", games.transform).AddComponent<VerticalLayoutGroup>();
             games.start = NewButton("GamesStart", games.transform, games.PageStart);
             games.end = NewButton("GamesEnd", games.transform, games.PageEnd);
             games.prev = NewButton("GamesPrev", games.transform, games.PagePrev);
@@ -329,7 +329,7 @@ namespace Start
             NewButton("StoreForFriend", ui.store.transform, () => ui.purchaseFriendSearch.FadeIn());
             ui.purchaseFriendSearchPlayername = NewField("FriendSearchName", ui.purchaseFriendSearch.transform, ui.PurchaseFriendSearch_Search);
             NewButton("FriendSearch", ui.purchaseFriendSearch.transform, ui.PurchaseFriendSearch_Search);
-            ui.purchaseFriendSearchResults = Part("FriendSearchResults", ui.purchaseFriendSearch.transform).transform;
+            ui.purchaseFriendSearchResults = Child("FriendSearchResults", ui.purchaseFriendSearch.transform).transform;
             var friendEntry = ClientPrefab("FriendSearchEntry").AddComponent<FriendSearchEntry>();
             friendEntry.text = NewLabel("FriendResult", friendEntry.transform);
             friendEntry.text.gameObject.AddComponent<Button>().onClick.AddListener(friendEntry.HandleClick);
@@ -347,7 +347,7 @@ namespace Start
             ui.modalYesText = ui.modalYes.gameObject.AddComponent<Text>();
             ui.modalNo = NewButton("ModalNo", ui.modal.transform);
             ui.modalNoText = ui.modalNo.gameObject.AddComponent<Text>();
-            ui.topMessages = Part("TopMessages", t).transform;
+            ui.topMessages = Child("TopMessages", t).transform;
             var message = ClientPrefab("TopMessage").AddComponent<Message>();
             message.group = message.gameObject.AddComponent<CanvasGroup>();
             message.text = NewLabel("TopMessage", message.transform);
@@ -364,20 +364,12 @@ namespace Start
             {
                 clientPrefabs = Inactive("Prefabs").transform;
             }
-            return Part(name, clientPrefabs);
-        }
-
-        /// <summary>An empty GameObject under the parent, so its components wake with the parent.</summary>
-        static GameObject Part(string name, Transform parent)
-        {
-            var go = new GameObject(name);
-            go.transform.SetParent(parent, false);
-            return go;
+            return Child(name, clientPrefabs);
         }
 
         static SpriteRenderer NewSprite(string name, Transform parent)
         {
-            var sprite = Part(name, parent).AddComponent<SpriteRenderer>();
+            var sprite = Child(name, parent).AddComponent<SpriteRenderer>();
             sprite.sprite = new Sprite();
             return sprite;
         }
@@ -399,7 +391,7 @@ namespace Start
         /// <summary>A panel: a Fader over a CanvasGroup at the given alpha.</summary>
         static Fader NewPanel(string name, Transform parent, float alpha = 0)
         {
-            var fader = Part(name, parent).AddComponent<Fader>();
+            var fader = Child(name, parent).AddComponent<Fader>();
             fader.canvasGroup = fader.gameObject.AddComponent<CanvasGroup>();
             fader.canvasGroup.alpha = alpha;
             return fader;
@@ -407,12 +399,12 @@ namespace Start
 
         static Text NewLabel(string name, Transform parent)
         {
-            return Part(name, parent).AddComponent<Text>();
+            return Child(name, parent).AddComponent<Text>();
         }
 
         static Button NewButton(string name, Transform parent, params UnityAction[] onClick)
         {
-            var button = Part(name, parent).AddComponent<Button>();
+            var button = Child(name, parent).AddComponent<Button>();
             foreach (UnityAction action in onClick)
             {
                 button.onClick.AddListener(action);
@@ -423,14 +415,14 @@ namespace Start
         /// <summary>An input field; Return in it submits.</summary>
         static InputField NewField(string name, Transform parent, UnityAction onSubmit)
         {
-            var field = Part(name, parent).AddComponent<InputField>();
+            var field = Child(name, parent).AddComponent<InputField>();
             field.gameObject.AddComponent<OnSubmit>().onSubmit.AddListener(onSubmit);
             return field;
         }
 
         static FloatingMessageQueue NewMessageQueue(string name, Transform parent, FloatingMessageQueueDirection direction)
         {
-            var queue = Part(name, parent).AddComponent<FloatingMessageQueue>();
+            var queue = Child(name, parent).AddComponent<FloatingMessageQueue>();
             queue.direction = direction;
             queue.font = new Font();
             queue.fontSize = 24;
@@ -440,7 +432,7 @@ namespace Start
         /// <summary>A breadcrumb: its text and button on one object, with an underline; hidden unless shown.</summary>
         static PlayersBreadcrumb NewBreadcrumb(string name, Transform parent, bool shown)
         {
-            var breadcrumb = Part(name, parent).AddComponent<PlayersBreadcrumb>();
+            var breadcrumb = Child(name, parent).AddComponent<PlayersBreadcrumb>();
             breadcrumb.text = breadcrumb.gameObject.AddComponent<Text>();
             breadcrumb.button = breadcrumb.gameObject.AddComponent<Button>();
             breadcrumb.underline = NewLabel("Underline", breadcrumb.transform);
