@@ -1,6 +1,5 @@
-using System;
 using System.Collections.Generic;
-using System.Threading;
+using System.Net.Http;
 using FIO.Commons.Components;
 using FIO.Commons.Models;
 using FIO.Server.Components;
@@ -15,36 +14,29 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>The client scene against the portal; web requests are real, so frames are stepped with a short real pause.</summary>
-    public class ClientTests : SceneTest, IClassFixture<PortalFixture>
+    /// <summary>The client scene against the portal and, where a job needs it, the server scene in the same loop.</summary>
+    public class ClientTests : ServerSceneTest
     {
-        readonly string originalRoot = Environment.GetEnvironmentVariable("UNITY_WEB_ROOT");
-
-        public ClientTests(PortalFixture fixture)
-        {
-            Environment.SetEnvironmentVariable("UNITY_WEB_ROOT", fixture.Portal.BaseUrl);
-        }
-
-        public override void Dispose()
-        {
-            base.Dispose();
-            Environment.SetEnvironmentVariable("UNITY_WEB_ROOT", originalRoot);
-        }
-
-        static bool Until(Func<bool> condition, int frames = 1200)
-        {
-            return Engine.StepUntil(() => { Thread.Sleep(1); return condition(); }, frames);
-        }
-
         /// <summary>The client scene with the stored session, or none, run until start-up is done.</summary>
         static UIManager StartClient(string playerSession)
         {
-            Engine.Scene = "client";
-            PlayerPrefs.DeleteAll();
             if (playerSession != null) PlayerPrefs.SetString("player_session", playerSession);
+            else PlayerPrefs.DeleteKey("player_session");
             Scenes.Build("client", new[] { "client" });
             Assert.True(Until(() => ClientServer.instance.finishedPreparing));
             return UIManager.instance;
+        }
+
+        /// <summary>The server, then the client with Hopper's stored session: start-up ends in the lobby, its game token set on the server.</summary>
+        UIManager StartClientOnServer()
+        {
+            StartServer();
+            var web = new HttpClient();
+            Assert.True(Until(() => web.GetStringAsync(Portal.BaseUrl + "/sellerel/apis/general/get_best_sub_server").Result.Contains("ipAddress")));
+            UIManager ui = StartClient("session-alice");
+            Assert.True(Until(() => ui.lobby.GetAlpha() > 0.1f && ui.gameTokenSet));
+            Assert.Contains("[LobbyPlayer] Hopper: 500 coins", Output);
+            return ui;
         }
 
         [Fact]
@@ -63,6 +55,33 @@ namespace Tests
             Engine.Feed("click SignUp");
             Assert.True(Until(() => Output.Contains("[TopMessage] Please enter a player name.")));
             Assert.Null(Game.instance.playerSession);
+        }
+
+        [Fact]
+        public void PlayedFrogSpawnsAndItsJumpReachesTheServer()
+        {
+            StartClientOnServer();
+            Engine.Feed("click GreenFrog");
+            Assert.True(Until(() => Game.instance.mainCamera.targetFrog != null));
+            ServerFrog frog = Server.frogs[Game.instance.mainCamera.targetFrog.frogId];
+            float x = frog.transform.position.x;
+            Engine.Feed("mouse 1000 360");
+            Engine.Feed("press");
+            Engine.Step(1);
+            Engine.Feed("release");
+            Assert.True(Until(() => frog.frogData.jumpPosX > x + 1));
+            Assert.Contains("[Score] 0", Output);
+        }
+
+        [Fact]
+        public void EndOfGameFillsTheLobbySummary()
+        {
+            UIManager ui = StartClientOnServer();
+            Engine.Feed("click GreenFrog");
+            Assert.True(Until(() => ui.lobby.GetAlpha() <= 0.1f));
+            // With no jump for the input timeout the server removes the frog and sends the round.
+            Assert.True(Until(() => ui.lobby.GetAlpha() > 0.1f && ui.lobbySummaryCoins.text.Length > 0, 3000));
+            Assert.Contains("[SummaryToday] This is your first score today.", Output);
         }
 
         [Fact]
