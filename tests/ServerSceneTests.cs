@@ -20,6 +20,7 @@ namespace Tests
             Assert.Equal(1, alice.RoomFrogs);
             Assert.True(alice.RoomFlies > 0);
             Assert.Equal("Hopper", Server.frogs[alice.FrogId].frogData.name);
+            Assert.DoesNotContain("Exception", Output);
         }
 
         [Fact]

@@ -676,10 +676,9 @@ namespace FIO.Server.Components
                 {
                     nextFrogSpawn = Time.realtimeSinceStartup + frogSpawnInterval;
 
-                    // The queue is mutated inside its own ForEach; List<T>.ForEach throws
-                    // InvalidOperationException once an item is removed mid-iteration, so at most
-                    // one queued frog is spawned per pass and the rest wait for the next interval.
-                    frogsSpawnQueue.ForEach(data =>
+                    // At most one queued frog is spawned per pass and the rest wait for the next
+                    // interval.
+                    foreach (FrogToSpawn data in frogsSpawnQueue.ToArray())
                     {
                         Vector2? spawnPoint = getFrogSpawnPoint();
                         if (spawnPoint.HasValue)
@@ -735,8 +734,9 @@ namespace FIO.Server.Components
                             writer.WriteInt(frog.frogId);
                             frog.frogData.WriteInitial(writer);
                             clientServer.BroadcastEvent(Channel.reliableSequenced);
+                            break;
                         }
-                    });
+                    }
                 }
             }
 
