@@ -102,7 +102,7 @@ namespace UnityEngine.UI
         {
             if (string.IsNullOrEmpty(after)) return;
             string shown = !string.IsNullOrEmpty(before) && after.StartsWith(before) ? after.Substring(before.Length) : after;
-            Debug.Log("[" + owner + "] " + shown.TrimEnd('\n'));
+            Debug.Log("[" + owner + "] " + shown.Trim('\n'));
         }
     }
 
