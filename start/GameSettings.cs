@@ -62,7 +62,7 @@ namespace Start
             game.contextColorOwner = Color.white;
             game.contextColorFriend = new Color(0.3f, 0.6f, 1);
             game.contextColorRevenge = new Color(1, 0.5f, 0);
-            game.flyColors = new[] { Color.white, new Color(0.8f, 0.9f, 1), new Color(1, 0.95f, 0.8f) };
+            game.flyColors = new[] { Color.white, new Color(0.8f, 0.9f, 1), new Color(1, 0.95f, 0.8f), new Color(0.8f, 1, 0.8f), new Color(1, 0.8f, 0.9f), new Color(0.9f, 0.8f, 1) };
             game.worldSize = 200;
             game.frogAssetNames = new List<string>(FrogAssetNames);
             return game;
