@@ -58,11 +58,14 @@ namespace Start
                 fly.transform.position = layout.flies[i];
                 fields[layout.flies.Length == 1 ? "fly" : "fly" + (i + 1)] = fly;
             }
-            var rotator = new GameObject("Rotator").transform;
-            new GameObject("Point").transform.SetParent(rotator);
-            rotator.GetChild(0).localPosition = new Vector3(0, 20, 0);
-            fields["rotator"] = rotator;
-            fields["point"] = rotator.GetChild(0);
+            if (type.GetField("rotator") != null)
+            {
+                var rotator = new GameObject("Rotator").transform;
+                new GameObject("Point").transform.SetParent(rotator);
+                rotator.GetChild(0).localPosition = new Vector3(0, 20, 0);
+                fields["rotator"] = rotator;
+                fields["point"] = rotator.GetChild(0);
+            }
 
             var go = Inactive(name);
             var tutorial = go.AddComponent(type);

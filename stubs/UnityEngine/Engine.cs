@@ -234,7 +234,9 @@ namespace StandIn
         {
             foreach (var c in go.components.ToList()) if (c is MonoBehaviour mb && mb.awoken && mb.enabled && !mb.destroyed) Send(mb, "OnDisable");
             foreach (Transform child in go.transform) if (child.gameObject.activeSelf) Deactivated(child.gameObject);
-            foreach (var co in coroutines) if (!co.done && go.GetComponentsInChildren<MonoBehaviour>(true).Contains(co.owner)) co.done = true;
+            if (coroutines.Count == 0) return;
+            var owners = new HashSet<MonoBehaviour>(go.GetComponentsInChildren<MonoBehaviour>(true));
+            foreach (var co in coroutines) if (owners.Contains(co.owner)) co.done = true;
         }
 
         internal static void EnabledChanged(Behaviour b)
