@@ -30,15 +30,15 @@ namespace FIO.Utilities.Components
 
 		public void Play(int index, float speed)
 		{
-			Start(index, speed, false);
+			Begin(index, speed, false);
 		}
 
 		public void Loop(int index, float speed = 1f)
 		{
-			Start(index, speed, true);
+			Begin(index, speed, true);
 		}
 
-		private void Start(int index, float speed, bool loop)
+		private void Begin(int index, float speed, bool loop)
 		{
 			animationIndex = index;
 			this.speed = speed;
