@@ -9,6 +9,7 @@ using StandIn;
 using Start;
 using Sybelor;
 using Sybelor.Internals;
+using Sellerel;
 using UnityEngine;
 using Xunit;
 
@@ -88,6 +89,8 @@ namespace Tests
         public void LeaderboardPageLoadsRowsAndFillers()
         {
             StartClient(null);
+            // The boards carry the player session, so they go over the secure domain alone.
+            Api.SetUnsecureDomain(string.Empty);
             Engine.Feed("click Leaderboards");
             Transform rows = GameObject.Find("WorldRows").transform;
             Assert.True(Until(() => rows.GetComponentsInChildren<LeaderboardDataEntry>().Length == 4 && rows.childCount == 10));

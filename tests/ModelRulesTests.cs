@@ -108,6 +108,7 @@ namespace Tests
 
             sender.ReadUpdate(WireFormatTests.Received(update));
             Assert.Equal((5, 1f, 2.08f), (sender.targetFrogId, sender.startPosX, sender.startPosY));
+            Assert.False(sender.UpdateRequired());
         }
 
         [Fact]

@@ -151,6 +151,19 @@ namespace Tests
         }
 
         [Fact]
+        public void AFailingCallbackOnACachedAssetLeavesLaterLoadsGoing()
+        {
+            Scenes.FrogAsset("GreenFrog");
+            int loaded = 0;
+            game.LoadAssetFromBundle<UnityEngine.Object>("frogs", "GreenFrog", o => loaded++);
+            Wait(() => loaded == 1);
+            game.LoadAssetFromBundle<UnityEngine.Sprite>("frogs", "GreenFrog", o => loaded++);
+            game.LoadAssetFromBundle<UnityEngine.Object>("frogs", "GreenFrog", o => loaded++);
+            Wait(() => loaded == 2);
+            Assert.Contains("InvalidCastException", Output);
+        }
+
+        [Fact]
         public void RequestsLeaveTheQueueOneAtATimeInOrder()
         {
             Api.instance.minimumRequestInterval = 0;

@@ -24,6 +24,17 @@ namespace Tests
         }
 
         [Fact]
+        public void ASecondSpawnWhileTheFirstIsQueuedIsRefused()
+        {
+            StartServer(false);
+            var alice = WithToken("session-alice");
+            AskToSpawn(alice);
+            AskToSpawn(alice);
+            Assert.True(Until(() => alice.Replies.ContainsKey(OperationCode.playerFrogSpawn_NEW)));
+            Assert.Equal("You are already spawning a frog...", alice.Replies[OperationCode.playerFrogSpawn_NEW]);
+        }
+
+        [Fact]
         public void HeadingAndJumpMoveTheFrogAndItsUpdatesArrive()
         {
             StartServer(false);
@@ -42,6 +53,18 @@ namespace Tests
             Eat(alice, 1);
             Assert.True(Until(() => alice.Points == 1));
             Assert.Equal(1.1f, alice.Multiplier, 3);
+        }
+
+        [Fact]
+        public void APooledFlySnapsToTheFrogThatCatchesItAgain()
+        {
+            StartServer(false);
+            var alice = Join("session-alice");
+            Eat(alice, 1);
+            var fly = Server.flyPool.Single();
+            var frog = Server.frogs[alice.FrogId];
+            Server.SpawnFliesOnFrogDeath(frog.transform.position + new Vector3(0, 6, 0), 1, 0);
+            Assert.True(Until(() => fly.claimed == alice.FrogId && fly.transform.position == frog.transform.position));
         }
 
         [Fact]

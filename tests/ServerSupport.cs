@@ -78,25 +78,37 @@ namespace Tests
         /// <summary>Connects with the player's game token, spawns its frog and gets the room data.</summary>
         protected Recorder Join(string playerSession)
         {
-            var player = Connect();
-            string lobby = new HttpClient().GetStringAsync(Portal.BaseUrl + "/sellerel/apis/players/get_lobby_data?playerSession=" + playerSession).Result;
-            player.PrepareOperationRequest(OperationCode.setGameToken).WriteString(Regex.Match(lobby, "\"gameToken\":\"(\\w+)\"").Groups[1].Value);
-            player.SendOperationRequest(Channel.reliable);
-            Assert.True(Until(() => player.Replies.ContainsKey(OperationCode.setGameToken)));
+            var player = WithToken(playerSession);
             Spawn(player);
             player.PrepareAndSendOperationRequest(OperationCode.getRoomData, Channel.reliable);
             Assert.True(Until(() => player.RoomFlies >= 0));
             return player;
         }
 
+        /// <summary>Connects and sets the game token of the player's lobby.</summary>
+        protected Recorder WithToken(string playerSession)
+        {
+            var player = Connect();
+            string lobby = new HttpClient().GetStringAsync(Portal.BaseUrl + "/sellerel/apis/players/get_lobby_data?playerSession=" + playerSession).Result;
+            player.PrepareOperationRequest(OperationCode.setGameToken).WriteString(Regex.Match(lobby, "\"gameToken\":\"(\\w+)\"").Groups[1].Value);
+            player.SendOperationRequest(Channel.reliable);
+            Assert.True(Until(() => player.Replies.ContainsKey(OperationCode.setGameToken)));
+            return player;
+        }
+
         protected static void Spawn(Recorder player)
         {
             int before = player.FrogId;
+            AskToSpawn(player);
+            Assert.True(Until(() => player.FrogId != before));
+        }
+
+        protected static void AskToSpawn(Recorder player)
+        {
             var writer = player.PrepareOperationRequest(OperationCode.playerFrogSpawn_NEW);
             writer.WriteByte(0);
             writer.WriteBool(false);
             player.SendOperationRequest(Channel.reliable);
-            Assert.True(Until(() => player.FrogId != before));
         }
 
         /// <summary>Sends a heading or a jump towards the point.</summary>

@@ -90,11 +90,11 @@ namespace Tests
         }
 
         [Fact]
-        public void KilledByLandingRemovesOnlyTheSecondFrogsComponent()
+        public void KilledByLandingRemovesTheSecondFrogOverItsSplat()
         {
             var tutorial = Play<KilledByLanding>("KilledByLanding", 8);
             Assert.True(tutorial.frog2 == null);
-            Assert.NotNull(GameObject.Find("Frog2"));
+            Assert.Null(GameObject.Find("Frog2"));
             Assert.Equal(10, Flies);
         }
 

@@ -83,9 +83,8 @@ namespace FIO.Tutorials
                 fly.transform.position = orig + (dir * dist);
                 fly.transform.eulerAngles = new Vector3(0, 0, UnityEngine.Random.Range(0f, 360f));
 
-                // Integer Random.Range excludes its max, so with Length - 1 the last fly color is
-                // never picked.
-                fly.GetComponent<Fly>().SetColor(game.flyColors[UnityEngine.Random.Range(0, game.flyColors.Length - 1)]);
+                // Integer Random.Range excludes its max, so Length lets every fly color be picked.
+                fly.GetComponent<Fly>().SetColor(game.flyColors[UnityEngine.Random.Range(0, game.flyColors.Length)]);
             }
         }
     }

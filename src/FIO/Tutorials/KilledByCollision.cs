@@ -70,7 +70,7 @@ namespace FIO.Tutorials
                 fly.transform.position = orig + (dir * dist);
                 fly.transform.eulerAngles = new Vector3(0, 0, UnityEngine.Random.Range(0f, 360f));
 
-                fly.GetComponent<Fly>().SetColor(game.flyColors[UnityEngine.Random.Range(0, game.flyColors.Length - 1)]);
+                fly.GetComponent<Fly>().SetColor(game.flyColors[UnityEngine.Random.Range(0, game.flyColors.Length)]);
             }
         }
     }

@@ -62,8 +62,8 @@ namespace FIO.Tutorials
 
       SpawnFlies(10, 7, frog2.transform.position);
 
-      // Only the Frog component is removed, so the frog2 GameObject stays in the scene.
-      Destroy(frog2);
+      // The whole frog2 GameObject is removed, leaving its splat.
+      Destroy(frog2.gameObject);
 
       yield return null;
     }
@@ -91,8 +91,8 @@ namespace FIO.Tutorials
         flyObj.transform.eulerAngles = new Vector3(0, 0, Random.Range(0f, 360f));
 
         Fly fly = flyObj.GetComponent<Fly>();
-        // The int Range excludes its max, so the last flyColors entry is never picked.
-        fly.SetColor(game.flyColors[Random.Range(0, game.flyColors.Length - 1)]);
+        // The int Range excludes its max, so Length lets every flyColors entry be picked.
+        fly.SetColor(game.flyColors[Random.Range(0, game.flyColors.Length)]);
       }
     }
   }

@@ -167,10 +167,15 @@ namespace FIO.Commons.Components {
                 if (onError != null) onError(this.assetBundleDownloadRequest.error);
 
                 // We're done here!
+                this.assetBundleDownloadRequest.Dispose();
                 this.assetBundleDownloadRequest = null;
             } else {
                 // Get the bundle from the request
                 AssetBundle assetBundle = this.assetBundleDownloadRequest.assetBundle;
+
+                // We're done here! Cleared before the callbacks, so a failing callback cannot hold up later downloads
+                this.assetBundleDownloadRequest.Dispose();
+                this.assetBundleDownloadRequest = null;
 
                 if (assetBundle != null) {
                     // Store the bundle so we can get assets from it later on
@@ -185,9 +190,6 @@ namespace FIO.Commons.Components {
                     // Invoke on error
                     if (onError != null) onError("the request did not retrieve a bundle for " + bundle);
                 }
-
-                // We're done here!
-                this.assetBundleDownloadRequest = null;
             }
         }
         #endregion
@@ -207,13 +209,14 @@ namespace FIO.Commons.Components {
 
             // Check if we already loaded then asset
             if (this.loadedAssets.ContainsKey(bundle + "." + asset)) {
+                // Cleared before the callbacks, so a failing cast or callback cannot hold up later loads
+                this.loadingAsset = false;
+
                 // Invoke on progress with complete percentage
                 if (onProgress != null) onProgress(1);
 
                 // Invoke on complete
                 if (onComplete != null) onComplete((T)this.loadedAssets[bundle + "." + asset]);
-
-                this.loadingAsset = false;
 
                 yield break;
             }

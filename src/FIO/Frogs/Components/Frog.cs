@@ -853,9 +853,9 @@ namespace FIO.Frogs.Components {
 			float distanceToCamera = Vector3.Distance(game.mainCameraRoot.transform.position, transform.position);
 			if (distanceToCamera <= game.frogCameraShakeMaxDistance) {
 
-				// Shake grows with distance, up to the max distance, and with the dead creature's
-				// size. A kill exactly at the camera position shakes nothing.
-				float shakeAmount = (distanceToCamera / game.frogCameraShakeMaxDistance) * game.frogCameraShake.GetValue(variables.sizeNormalized);
+				// Shake fades with distance, to nothing at the max distance, and grows with the dead
+				// creature's size. A kill exactly at the camera position shakes most.
+				float shakeAmount = (1f - distanceToCamera / game.frogCameraShakeMaxDistance) * game.frogCameraShake.GetValue(variables.sizeNormalized);
 				if (shakeAmount > 0f) {
 					game.mainCamera.Shake(shakeAmount);
 				}

@@ -106,6 +106,7 @@ namespace FIO.Server.Components
 		{
 			killed = false;
 			claimed = 0;
+			targetFrogSet = -1;
 			congestion.Clear();
 			transform.position = new Vector3(flyData.startPosX, flyData.startPosY, 0f);
 			if (canTimeout)

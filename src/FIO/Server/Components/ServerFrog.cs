@@ -829,6 +829,7 @@ namespace FIO.Server.Components
             collectionRotY = 0;
             collectionOut = false;
             targetFlyForCollectionId = 0;
+            tongueTip.localPosition = Vector3.zero;
             
             transform.position = new Vector3(frogData.currentPosX, frogData.currentPosY);
             transform.eulerAngles = new Vector3(0, 0, frogData.rotY);

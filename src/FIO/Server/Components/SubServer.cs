@@ -354,7 +354,7 @@ namespace FIO.Server.Components
 
         /// <summary>
         /// Round robin over aiPlayers, wrapping to 0 at the end; an empty list throws, and
-        /// SpawnFillerFrogs only calls this after gotAIPlayerData is set.
+        /// SpawnFillerFrogs only calls this after gotAIPlayerData is set and the list has players.
         /// </summary>
         Player GetNextAiPlayer()
         {
@@ -379,10 +379,13 @@ namespace FIO.Server.Components
             cmd.Parameters.AddWithValue("@playerid", playerid);
             cmd.Parameters.AddWithValue("@revengeplayerid", revengeplayerid);
             cmd.Parameters.AddWithValue("@now", Mathf.RoundToInt(Time.realtimeSinceStartup));
-            SqliteDataReader reader = cmd.ExecuteReader();
-            while (reader.Read())
+            using (cmd)
+            using (SqliteDataReader reader = cmd.ExecuteReader())
             {
-                return true;
+                while (reader.Read())
+                {
+                    return true;
+                }
             }
             return false;
         }
@@ -456,6 +459,7 @@ namespace FIO.Server.Components
                             // the client's clock differs from this process's realtimeSinceStartup.
                             revengeList.Add(new Revenge(int.Parse(reader["revengeplayerid"].ToString()), float.Parse(reader["timeout"].ToString()) - Time.realtimeSinceStartup));
                         }
+                        reader.Close();
 
                         //Send revenge update to peer
                         Writer writer = peer.PrepareEvent(EventCode.revengeListUpdated);
@@ -721,8 +725,8 @@ namespace FIO.Server.Components
                             // SpawnFillerFrogs look a player up through playerIdToFrogId.
                             frogIdToPlayerId[frog.frogId] = frog.frogData.playerId;
                             playerIdToFrogId[frog.frogData.playerId] = frog.frogId;
-                            // Clears the guard SpawnFillerFrogs sets, letting this player be
-                            // queued again once its frog is gone.
+                            // Clears the guard SpawnFillerFrogs and RemoteClient set, letting this
+                            // player be queued again once its frog is gone.
                             playerIdsSpawning.Remove(frog.frogData.playerId);
 
                             // Runs after playerIdToFrogId is set, because SendRevengeListUpdate
@@ -999,8 +1003,8 @@ namespace FIO.Server.Components
         void GetAIPlayerData()
         {
             // Guards against repeated requests, because Update calls this every frame until the
-            // data arrives.
-            if (gettingAIPlayerData || gotAIPlayerData)
+            // data arrives; after a failure it waits for the next filler spawn time.
+            if (gettingAIPlayerData || gotAIPlayerData || Time.realtimeSinceStartup < nextFillerFrogSpawn)
             {
                 return;
             }
@@ -1014,6 +1018,7 @@ namespace FIO.Server.Components
                             // onComplete schedules the first filler spawn one interval out,
                             // whether the request succeeded or failed.
                             nextFillerFrogSpawn = Time.realtimeSinceStartup + fillerFrogSpawnInterval;
+                            gettingAIPlayerData = false;
                         })
                             .onSuccess((resp) =>
                             {
@@ -1027,7 +1032,7 @@ namespace FIO.Server.Components
         {
             // Filler frogs spawn one at a time per interval and only while the room holds fewer
             // than maxFrogCountToSpawnFillers frogs.
-            if (Time.realtimeSinceStartup > nextFillerFrogSpawn && frogs.Count < maxFrogCountToSpawnFillers && gotAIPlayerData)
+            if (Time.realtimeSinceStartup > nextFillerFrogSpawn && frogs.Count < maxFrogCountToSpawnFillers && gotAIPlayerData && aiPlayers.Count > 0)
             {
                 nextFillerFrogSpawn = Time.realtimeSinceStartup + fillerFrogSpawnInterval;
 

@@ -47,6 +47,9 @@ namespace FIO.Server.Helpers {
 						break;
 				}
 			}
+			// Received values become the baseline so a receiver does not echo them back as its own
+			// changes.
+			InheritUpdates();
 		}
 		public override void Reset() {
 			targetFrogId = 0;

@@ -214,7 +214,8 @@ namespace FIO.Server.PeerHandlers.Sub
 
                         SubServer.AddMessage("Adding a frog to the spawn queue for "+networkId);
                         // Spawning is deferred. The frog is only queued here and is created
-                        // elsewhere from this queue.
+                        // elsewhere from this queue, which clears the spawning mark.
+                        subServer.playerIdsSpawning.Add(player.id);
                         subServer.frogsSpawnQueue.Add(newFrog);
 
                     } catch(Exception ex){
@@ -282,6 +283,7 @@ namespace FIO.Server.PeerHandlers.Sub
                                 newFrog.autoRotate = autoRotate;
 
                                 SubServer.AddMessage("Adding a frog to the spawn queue for "+networkId);
+                                subServer.playerIdsSpawning.Add(player.id);
                                 subServer.frogsSpawnQueue.Add(newFrog);
                             }
 

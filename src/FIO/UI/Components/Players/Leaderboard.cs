@@ -118,7 +118,7 @@ namespace FIO.UI.Components.Players
       }
 
       Request request = new Request()
-        .secure(false)
+        .secure(true)
         .endpoint(endpoint);
 
       Hashtable parameters = new Hashtable();
