@@ -35,6 +35,19 @@ namespace Tests
         }
 
         [Fact]
+        public void AConnectWhileOneIsPendingIsRefusedToItsOwnCallbackAndThePendingOneGoesOn()
+        {
+            StartServer(false);
+            var client = NewClient();
+            bool connected = false;
+            string refused = null;
+            client.Connect("127.0.0.1", 5055, () => connected = true);
+            client.Connect("127.0.0.1", 5055, null, error => refused = error);
+            Assert.StartsWith("A connection attempt is already being attempted", refused);
+            Assert.True(Until(() => connected));
+        }
+
+        [Fact]
         public void HeadingAndJumpMoveTheFrogAndItsUpdatesArrive()
         {
             StartServer(false);

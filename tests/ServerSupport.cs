@@ -63,13 +63,19 @@ namespace Tests
             Assert.True(Until(() => !Server.loginForm.activeSelf));
         }
 
-        protected static Recorder Connect()
+        protected static Client NewClient()
         {
             var go = Scenes.Inactive("Player");
             var client = go.AddComponent<Client>();
             client.networkConfig = go.AddComponent<NetworkConfig>();
             go.SetActive(true);
             client.SetClientPeerHandlerType<Recorder>();
+            return client;
+        }
+
+        protected static Recorder Connect()
+        {
+            var client = NewClient();
             client.Connect("127.0.0.1", 5055);
             Assert.True(Until(() => client.networkId > 0));
             return client.GetPeer<Recorder>();

@@ -77,9 +77,15 @@ namespace Sybelor
 					case NetworkEventType.ConnectEvent:
 						if (error != 0)
 						{
-							if (onConnectFailed != null)
+							// The attempt ends here; its callbacks are cleared before the failure
+							// callback runs, so a new attempt started from it keeps its own.
+							Action<string> failed = onConnectFailed;
+							connecting = false;
+							onConnect = null;
+							onConnectFailed = null;
+							if (failed != null)
 							{
-								onConnectFailed("Connection attempt failed: " + (NetworkError)error);
+								failed("Connection attempt failed: " + (NetworkError)error);
 							}
 							// Returning leaves later events for the next frame.
 							return;
@@ -137,12 +143,21 @@ namespace Sybelor
 
 		public void Connect(string ipAddress, int port, Action onConnect = null, Action<string> onFailedToConnect = null)
 		{
+			// Refused before the try, so the attempt or connection already there keeps its state
+			// and callbacks; the refusal goes to this call's onFailedToConnect.
+			if (connecting || isConnected)
+			{
+				if (onFailedToConnect != null)
+				{
+					onFailedToConnect("A connection attempt is already being attempted, or you are already connected to a server...");
+				}
+				return;
+			}
 			try
 			{
-				// Thrown here only to reach the catch below, which reports through
-				// onFailedToConnect.
-				if (connecting || isConnected) throw new Exception("A connection attempt is already being attempted, or you are already connected to a server...");
-				hostId = NetworkTransport.AddHost(new HostTopology(networkConfig.connectionConfig, 1));
+				// The host made in Awake serves the first attempt; OnDisconnect and a failed
+				// attempt remove theirs.
+				if (hostId == -1) hostId = NetworkTransport.AddHost(new HostTopology(networkConfig.connectionConfig, 1));
 				this.onConnect = onConnect;
 				this.onConnectFailed = onFailedToConnect;
 				// A fresh attempt is never treated as an expected disconnect.
@@ -153,12 +168,15 @@ namespace Sybelor
 			} catch(Exception e)
 			{
 				connecting = false;
-				if (onConnectFailed != null)
-				{
-					onConnectFailed(e.Message);
-				}
+				NetworkTransport.RemoveHost(hostId);
+				hostId = -1;
+				// Cleared before the failure callback, so a new attempt started from it keeps its own.
 				this.onConnect = null;
 				this.onConnectFailed = null;
+				if (onFailedToConnect != null)
+				{
+					onFailedToConnect(e.Message);
+				}
 			}
 		}
 
@@ -234,9 +252,10 @@ namespace Sybelor
 			check = NetworkTransport.Send(hostId, connectionId, (int)channel, writer.GetBuffer(), writer.GetLength(), out error);
 			if (error != 0 || !check)
 			{
-				OnDisconnect();
-				NetworkTransport.Disconnect(hostId, connectionId, out error);
+				// Logged and disconnected while the send's error and host are still at hand.
 				Debug.LogErrorFormat("Failed to send {0} bytes over channel {1}: {2}", writer.GetLength(), channel, (NetworkError)error);
+				NetworkTransport.Disconnect(hostId, connectionId, out error);
+				OnDisconnect();
 				return false;
 			}
 			return true;

@@ -96,6 +96,11 @@ namespace Sybelor
                         OnConnect(receiveConnectionId);
                         break;
                     case NetworkEventType.DataEvent:
+                        if (error != 0)
+                        {
+                            Debug.LogErrorFormat("Data event error: " + (NetworkError)error);
+                            break;
+                        }
                         // The first byte of every data message is its DataEventType; only requests
                         // are handled here, and other types are read and ignored.
                         reader.Write(buffer, recvSize);
@@ -176,14 +181,15 @@ namespace Sybelor
 
         /// <summary>
         /// Sends whatever the shared writer holds; unknown ids are skipped, yet true is still
-        /// returned.
+        /// returned. A failed send returns false.
         /// </summary>
         private bool SendWriter(int networkId, Channel channel)
         {
 
             if (peers.ContainsKey(networkId))
             {
-                NetworkTransport.Send(hostId, peerNetworkIdToConnectionId[networkId], (int)channel, writer.GetBuffer(), writer.GetLength(), out error);
+                check = NetworkTransport.Send(hostId, peerNetworkIdToConnectionId[networkId], (int)channel, writer.GetBuffer(), writer.GetLength(), out error);
+                return check && error == 0;
             }
 
 
