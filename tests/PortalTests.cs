@@ -151,6 +151,15 @@ namespace Tests
         }
 
         [Fact]
+        public void ValuesKeepTheDelimitersTheUserTyped()
+        {
+            string name = "Fly & Co+1=2";
+            Assert.Equal(name, (string)Send(Api.Post, new Request().endpoint("/players/create").parameters(new Hashtable { { "playername", name } })).data["data"]["playername"]);
+            var found = Send(Api.Get, new Request().endpoint("/players/search").parameters(new Hashtable { { "playerSession", "session-alice" }, { "playername", "& Co+1" } })).data["data"];
+            Assert.Equal(name, (string)found[0]["playername"]);
+        }
+
+        [Fact]
         public void AFailingCallbackOnACachedAssetLeavesLaterLoadsGoing()
         {
             Scenes.FrogAsset("GreenFrog");

@@ -230,9 +230,10 @@ namespace Sellerel
             // Clears the busy flag before parsing so a bad response cannot stall the queue.
             yield return www.Send();
             this.processingRequest = false;
+            JsonData m;
             try
             {
-                var m = JsonMapper.ToObject(www.downloadHandler.text);
+                m = JsonMapper.ToObject(www.downloadHandler.text);
                 // Expects every response to carry a boolean "error"; a missing field or non-JSON
                 // lands in the catch with the HTTP status.
                 if ((bool)m["error"])
@@ -240,14 +241,17 @@ namespace Sellerel
                     request.callOnErrorAndComplete((string)m["error_message"], www.responseCode);
                     yield break;
                 }
-                else
-                {
-                    request.callOnSuccessAndComplete(m);
-                }
             } catch(Exception e)
             {
                 request.callOnErrorAndComplete("Server responded with error: " + www.responseCode + " " + e.Message, www.responseCode);
+                yield break;
+            } finally
+            {
+                www.Dispose();
             }
+            // Outside the try, so an exception in the caller's handler is not reported as a
+            // server error after the success.
+            request.callOnSuccessAndComplete(m);
         }
 
         /// <summary>
@@ -266,7 +270,7 @@ namespace Sellerel
 
             foreach (DictionaryEntry kvp in hashtable)
             {
-                // Keys and values are not URL-encoded.
+                // Values are URL-encoded; keys are the callers' own names.
                 string k = (pre.Length > 0) ? pre + "[" + kvp.Key.ToString() + "]" : kvp.Key.ToString();
                 if (kvp.Value == null)
                 {
@@ -276,7 +280,7 @@ namespace Sellerel
                 string type = kvp.Value.GetType().Name;
                 if (type == boolStringName || type == stringStringName || type == intStringName || type == floatStringName || type == doubleStringName)
                 {
-                    qs += k + "=" + kvp.Value.ToString() + "&";
+                    qs += k + "=" + Uri.EscapeDataString(kvp.Value.ToString()) + "&";
                     continue;
                 }
                 if (type == hashtableStringName)
