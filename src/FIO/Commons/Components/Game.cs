@@ -144,7 +144,7 @@ namespace FIO.Commons.Components {
             }
 
             // Start new request
-            this.assetBundleDownloadRequest = WWW.LoadFromCacheOrDownload("http://cdn.example/AssetBundles/Win64/" + bundle, 7);
+            this.assetBundleDownloadRequest = WWW.LoadFromCacheOrDownload(GlobalSettings.cdnWin64 + bundle, GlobalSettings.assetBuild);
 
             // Loop until a request is completed
             while (!this.assetBundleDownloadRequest.isDone) {

@@ -66,7 +66,7 @@ namespace FIO.Server.Components
 		{
 			// SubServer port for are only one allowed at a time - could possibly have multiple instances
 			// with one SubServer per instance, where this would depend on the instance we're connecting to
-			int subServerPort = 5055;
+			int subServerPort = GlobalSettings.subServerClientPort_Udp;
 
 			// start auto connection
 			subServerClient.AutoConnect(
@@ -344,9 +344,9 @@ namespace FIO.Server.Components
 					.endpoint("/general/get_version")
 					.onError(onError)
 					.onSuccess((JsonData data) => {
-						// The game proceeds only when the server reports exactly version 31. Any
+						// The game proceeds only when the server reports exactly codeBuild. Any
 						// other value blocks play behind the update modal.
-						if (int.Parse(data["data"].ToString()) == 31)
+						if (int.Parse(data["data"].ToString()) == GlobalSettings.codeBuild)
 						{
 							onSuccess();
 						}

@@ -166,8 +166,7 @@ namespace FIO.Server.Components
 
             enableMessages = true;
             clientServer.SetServerPeerHandlerType<RemoteClient>();
-            // Port 5055, 300 as the second argument to Listen.
-            clientServer.Listen(5055, 300);
+            clientServer.Listen(GlobalSettings.subServerClientPort_Udp, GlobalSettings.subServerMaximumPeers);
 
             // The revenge table lives only in memory, so all revenge timers are lost when the
             // process exits.
@@ -207,8 +206,8 @@ namespace FIO.Server.Components
                                 int maxVersion = int.Parse(data["data"].ToString());
 
                                 // The server runs only if the web service reports exactly version
-                                // 31; any other value quits.
-                                if (maxVersion != 31)
+                                // codeBuild; any other value quits.
+                                if (maxVersion != GlobalSettings.codeBuild)
                                 {
                                     AddMessage("Version mismatch. Please update the sub server application!");
                                     Debug.LogError("version mismatch...");

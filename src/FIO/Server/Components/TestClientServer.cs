@@ -38,7 +38,7 @@ namespace FIO.Server.Components {
             // Set the handler type before Connect so incoming events for this connection go to
             // LocalSub.
             client.SetClientPeerHandlerType<LocalSub>();
-            client.Connect(ipAddress, 5055, null, delegate(string err) {
+            client.Connect(ipAddress, GlobalSettings.subServerClientPort_Udp, null, delegate(string err) {
                 Log("Failed to connect ("+err+"). Exiting...");
                 Application.Quit();
             });

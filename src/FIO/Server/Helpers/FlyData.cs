@@ -1,6 +1,7 @@
 using System;
 using Sybelor.Internals;
 using UnityEngine;
+using FIO.Server.Enums;
 namespace FIO.Server.Helpers {
 	[Serializable]
 	public class FlyData : NetworkedData {
@@ -36,13 +37,13 @@ namespace FIO.Server.Helpers {
 				byte index = reader.ReadByte();
 				if(index == 0xFF) break;
 				switch(index) {
-					case 0x00:
+					case FlyDataKeys.targetFrogId:
 						targetFrogId = reader.ReadInt();
 						break;
-					case 0x01:
+					case FlyDataKeys.startPosX:
 						startPosX = reader.ReadFloat();
 						break;
-					case 0x02:
+					case FlyDataKeys.startPosY:
 						startPosY = reader.ReadFloat();
 						break;
 				}
@@ -72,7 +73,7 @@ namespace FIO.Server.Helpers {
 			bool forSend = false;
 			if(targetFrogId != oldTargetFrogId) {
 				forSend = true;
-				writer.WriteByte(0x00);
+				writer.WriteByte(FlyDataKeys.targetFrogId);
 				writer.WriteInt(targetFrogId);
 				// Baseline moves only when a field is written, so small float drifts accumulate
 				// until they pass 0.05 and are then sent.
@@ -80,13 +81,13 @@ namespace FIO.Server.Helpers {
 			}
 			if(floatDiff(startPosX, oldStartPosX)) {
 				forSend = true;
-				writer.WriteByte(0x01);
+				writer.WriteByte(FlyDataKeys.startPosX);
 				writer.WriteFloat(startPosX);
 				oldStartPosX = startPosX;
 			}
 			if(floatDiff(startPosY, oldStartPosY)) {
 				forSend = true;
-				writer.WriteByte(0x02);
+				writer.WriteByte(FlyDataKeys.startPosY);
 				writer.WriteFloat(startPosY);
 				oldStartPosY = startPosY;
 			}

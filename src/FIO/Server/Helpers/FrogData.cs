@@ -1,5 +1,6 @@
 using Sybelor.Internals;
 using UnityEngine;
+using FIO.Server.Enums;
 namespace FIO.Server.Helpers {
 	/// <summary>
 	/// Frog state with the same snapshot/update scheme; name, playerId, assetName, autoRotate and
@@ -62,28 +63,28 @@ namespace FIO.Server.Helpers {
 				byte index = reader.ReadByte();
 				if(index == 0xFF) break;
 				switch(index) {
-					case 0x00:
+					case FrogDataKeys.networkId:
 						networkId =reader.ReadInt();
 						break;
-					case 0x03:
+					case FrogDataKeys.collectionState:
 						collectionState = reader.ReadByte();
 						break;
-					case 0x04:
+					case FrogDataKeys.collectionPosX:
 						collectionPosX = reader.ReadFloat();
 						break;
-					case 0x05:
+					case FrogDataKeys.collectionPosY:
 						collectionPosY = reader.ReadFloat();
 						break;
-					case 0x06:
+					case FrogDataKeys.flies:
 						flies = reader.ReadInt();
 						break;
-					case 0x08:
+					case FrogDataKeys.jumpPosX:
 						jumpPosX = reader.ReadFloat();
 						break;
-					case 0x09:
+					case FrogDataKeys.jumpPosY:
 						jumpPosY = reader.ReadFloat();
 						break;
-					case 0x0A:
+					case FrogDataKeys.rotY:
 						rotY = reader.ReadShort();
 						break;
 				}
@@ -134,49 +135,49 @@ namespace FIO.Server.Helpers {
 			bool forSend = false;
 			if(networkId != oldnetworkId) {
 				forSend = true;
-				writer.WriteByte(0x00);
+				writer.WriteByte(FrogDataKeys.networkId);
 				writer.WriteInt(networkId);
 				oldnetworkId = networkId;
 			}
 			if(collectionState != oldcollectionState) {
 				forSend = true;
-				writer.WriteByte(0x03);
+				writer.WriteByte(FrogDataKeys.collectionState);
 				writer.WriteByte(collectionState);
 				oldcollectionState = collectionState;
 			}
 			if(floatDiff(collectionPosX, oldcollectionPosX)) {
 				forSend = true;
-				writer.WriteByte(0x04);
+				writer.WriteByte(FrogDataKeys.collectionPosX);
 				writer.WriteFloat(collectionPosX);
 				oldcollectionPosX = collectionPosX;
 			}
 			if(floatDiff(collectionPosY, oldcollectionPosY)) {
 				forSend = true;
-				writer.WriteByte(0x05);
+				writer.WriteByte(FrogDataKeys.collectionPosY);
 				writer.WriteFloat(collectionPosY);
 				oldcollectionPosY = collectionPosY;
 			}
 			if(flies != oldflies) {
 				forSend = true;
-				writer.WriteByte(0x06);
+				writer.WriteByte(FrogDataKeys.flies);
 				writer.WriteInt(flies);
 				oldflies = flies;
 			}
 			if(floatDiff(jumpPosX, oldjumpPosX)) {
 				forSend = true;
-				writer.WriteByte(0x08);
+				writer.WriteByte(FrogDataKeys.jumpPosX);
 				writer.WriteFloat(jumpPosX);
 				oldjumpPosX = jumpPosX;
 			}
 			if(floatDiff(jumpPosY, oldjumpPosY)) {
 				forSend = true;
-				writer.WriteByte(0x09);
+				writer.WriteByte(FrogDataKeys.jumpPosY);
 				writer.WriteFloat(jumpPosY);
 				oldjumpPosY = jumpPosY;
 			}
 			if(rotY != oldrotY) {
 				forSend = true;
-				writer.WriteByte(0x0A);
+				writer.WriteByte(FrogDataKeys.rotY);
 				writer.WriteShort(rotY);
 				oldrotY = rotY;
 			}
