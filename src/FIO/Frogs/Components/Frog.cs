@@ -274,7 +274,7 @@ namespace FIO.Frogs.Components {
 
 				var collectionPos = new Vector3(frogData.collectionPosX, frogData.collectionPosY, 0f);
 				var dir = collectionPos - transform.position;
-				collectionRotY = (Mathf.Atan2(dir.y, dir.x) * 57.29578f) - 90;
+				collectionRotY = (Mathf.Atan2(dir.y, dir.x) * Mathf.Rad2Deg) - 90;
 			}
 			oldCollectionPos.x = frogData.collectionPosX;
 			oldCollectionPos.y = frogData.collectionPosY;
@@ -341,7 +341,7 @@ namespace FIO.Frogs.Components {
 						var tempLookAtDir = tempLookAtPos - transform.position;
 						tempLookAtDir.z = 0;
 						tempLookAtDir.Normalize();
-						correctY = (Mathf.Atan2(tempLookAtDir.y, tempLookAtDir.x) * 57.29578f) - 90;
+						correctY = (Mathf.Atan2(tempLookAtDir.y, tempLookAtDir.x) * Mathf.Rad2Deg) - 90;
 					}
 
 					transform.eulerAngles = new Vector3(0f, 0f, correctY);
@@ -392,7 +392,7 @@ namespace FIO.Frogs.Components {
 						var tempLookAtDir = tempLookAtPos - transform.position;
 						tempLookAtDir.z = 0;
 						tempLookAtDir.Normalize();
-						correctY = (Mathf.Atan2(tempLookAtDir.y, tempLookAtDir.x) * 57.29578f) - 90;
+						correctY = (Mathf.Atan2(tempLookAtDir.y, tempLookAtDir.x) * Mathf.Rad2Deg) - 90;
 					}
 
 					transform.eulerAngles = new Vector3(0f, 0f, correctY);
