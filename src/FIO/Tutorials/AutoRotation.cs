@@ -5,6 +5,7 @@ using FIO.Commons.Components;
 using FIO.Camera.Components;
 using FIO.Frogs.Components;
 using FIO.Flies.Components;
+using FIO.Frogs.Enums;
 
 namespace FIO.Tutorials
 {
@@ -49,14 +50,14 @@ namespace FIO.Tutorials
             frog.frogData.jumpPosX = 40;
 
             yield return new WaitForSeconds(.7f); //wait for jump 40
-            // collectionState 2 starts the tongue toward collectionPosX, and 3 pulls it back.
-            // Flies move only once state 3 is set.
-            frog.frogData.collectionState = 2;
+            // collecting starts the tongue toward collectionPosX, and returning pulls it back.
+            // Flies move only once returning is set.
+            frog.frogData.collectionState = (byte)NetworkedCollectionState.collecting;
             frog.frogData.collectionPosX = 60;
             
             yield return new WaitForSeconds(.4f); //wait for collect start 60
             moveFly2 = true;
-            frog.frogData.collectionState = 3;
+            frog.frogData.collectionState = (byte)NetworkedCollectionState.returning;
             
             yield return new WaitForSeconds(.2f); //wait for fly2 to reach
             Destroy(fly2.gameObject);
@@ -69,13 +70,13 @@ namespace FIO.Tutorials
             frog.frogData.rotY = (short)Mathf.RoundToInt((Mathf.Atan2(target.y, target.x) * Mathf.Rad2Deg) - 90);
 
             yield return new WaitForSeconds(.3f);
-            frog.frogData.collectionState = 2;
+            frog.frogData.collectionState = (byte)NetworkedCollectionState.collecting;
             frog.frogData.collectionPosX = 43;
             frog.frogData.collectionPosY = 11;
             
             yield return new WaitForSeconds(.4f); //wait for collect start 43
             moveFly1 = true;
-            frog.frogData.collectionState = 3;
+            frog.frogData.collectionState = (byte)NetworkedCollectionState.returning;
             
             yield return new WaitForSeconds(.2f); //wait for fly1 to reach
             Destroy(fly1.gameObject);
@@ -89,13 +90,13 @@ namespace FIO.Tutorials
             frog.frogData.rotY = (short)Mathf.RoundToInt((Mathf.Atan2(target.y, target.x) * Mathf.Rad2Deg) - 90);
 
             yield return new WaitForSeconds(.5f);
-            frog.frogData.collectionState = 2;
+            frog.frogData.collectionState = (byte)NetworkedCollectionState.collecting;
             frog.frogData.collectionPosX = 45;
             frog.frogData.collectionPosY = -10;
             
             yield return new WaitForSeconds(.4f); //wait for collect start 45
             moveFly3 = true;
-            frog.frogData.collectionState = 3;
+            frog.frogData.collectionState = (byte)NetworkedCollectionState.returning;
             
             yield return new WaitForSeconds(.2f); //wait for fly3 to reach
             Destroy(fly3.gameObject);

@@ -5,6 +5,7 @@ using FIO.Commons.Components;
 using FIO.Camera.Components;
 using FIO.Frogs.Components;
 using FIO.Flies.Components;
+using FIO.Frogs.Enums;
 
 namespace FIO.Tutorials
 {
@@ -43,12 +44,12 @@ namespace FIO.Tutorials
             // The waits are tuned to animation timing. Changing jump or tongue speeds will
             // desynchronise them.
             yield return new WaitForSeconds(.7f); //wait for jump 40
-            frog.frogData.collectionState = 2;
+            frog.frogData.collectionState = (byte)NetworkedCollectionState.collecting;
             frog.frogData.collectionPosX = 60;
             
             yield return new WaitForSeconds(.4f); //wait for collect start 60
             moveFly = true;
-            frog.frogData.collectionState = 3;
+            frog.frogData.collectionState = (byte)NetworkedCollectionState.returning;
             
             yield return new WaitForSeconds(.2f); //wait for fly to reach
             // The fly is destroyed after 0.2s, whether or not it has reached the tip.

@@ -330,7 +330,7 @@ namespace FIO.Frogs.Components {
 				if (transform.position.x != frogData.jumpPosX || transform.position.y != frogData.jumpPosY) {
 
 					//cancel any live collection
-					frogData.collectionState = 0;
+					frogData.collectionState = (byte)NetworkedCollectionState.idle;
 
 					// The facing is computed once per jump and kept until landing, so the creature
 					// does not keep turning while it closes in. Zero doubles as "not yet
@@ -384,7 +384,7 @@ namespace FIO.Frogs.Components {
 
 				if (transform.position.x != frogData.jumpPosX || transform.position.y != frogData.jumpPosY) {
 
-					frogData.collectionState = 0;
+					frogData.collectionState = (byte)NetworkedCollectionState.idle;
 
 					if (correctY == 0f) {
 
