@@ -99,7 +99,7 @@ namespace FIO.Commons.Components {
             this.currentAdDisplayChance = this.adDisplayChance.GetValue(this.currentGameCount / this.gameCountToMaxAdDisplayChance);
         }
 
-        public void IncremengCurrentGameCount() {
+        public void IncrementCurrentGameCount() {
             this.currentGameCount++;
 
             this.currentAdDisplayChance = this.adDisplayChance.GetValue(this.currentGameCount / this.gameCountToMaxAdDisplayChance);

@@ -21,7 +21,7 @@ namespace FIO.Flies.Components
         private float timeoutAlpha = 1f;
         private float fadeInAlpha = 0f;
         private float targetAlpha = 0f;
-        private Vector2 v2 = Vector2.zero;
+        private Vector2 startPosition = Vector2.zero;
 
         private void Awake()
         {
@@ -104,18 +104,18 @@ namespace FIO.Flies.Components
                 }
                 else if (transform.position.x != flyData.startPosX || transform.position.y != flyData.startPosY)
                 {
-                    v2.x = flyData.startPosX;
-                    v2.y = flyData.startPosY;
+                    startPosition.x = flyData.startPosX;
+                    startPosition.y = flyData.startPosY;
 
                     if (visible)
                     {                        
                         // Visible flies ease back toward the server position, while hidden ones
                         // snap to it.
-                        transform.position = Vector2.Lerp(transform.position, v2, Time.deltaTime * game.flyMoveCorrectionSpeed);
+                        transform.position = Vector2.Lerp(transform.position, startPosition, Time.deltaTime * game.flyMoveCorrectionSpeed);
                     }
                     else
                     {
-                        transform.position = v2;
+                        transform.position = startPosition;
                     }
                 }
             }

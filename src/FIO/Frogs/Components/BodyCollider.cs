@@ -22,9 +22,9 @@ namespace FIO.Frogs.Components
                 var onLandFrog = other.GetComponent<BodyCollider>().frog;
                 // Positive when the landing frog is larger; it must beat frogSizeSmallerThreshold
                 // for a kill.
-                var sizeDifferance = frog.variables.size - onLandFrog.variables.size;
+                var sizeDifference = frog.variables.size - onLandFrog.variables.size;
 
-                if (!onLandFrog.IsJumpCollidable() && sizeDifferance >= frog.game.frogSizeSmallerThreshold)
+                if (!onLandFrog.IsJumpCollidable() && sizeDifference >= frog.game.frogSizeSmallerThreshold)
                 {
                     // Revenge kills take a different multiplier factor and consume the revenge
                     // entry.

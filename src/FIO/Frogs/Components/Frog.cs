@@ -906,8 +906,8 @@ namespace FIO.Frogs.Components {
 			// creature is in the collection too, then gets overwritten below as the star.
 			foreach (KeyValuePair<int, Frog> f in game.frogCollection) {
 
-				float size = variables.size - f.Value.variables.size;
-				if (size >= game.frogSizeSmallerThreshold) {
+				float sizeDifference = variables.size - f.Value.variables.size;
+				if (sizeDifference >= game.frogSizeSmallerThreshold) {
 
 					f.Value.mapIcon.mapIcon.color = new Color(game.contextColorSmaller.r, game.contextColorSmaller.g, game.contextColorSmaller.b, 0.9f);
 					f.Value.mapIcon.mapIcon.sprite = game.mapIconCircle;

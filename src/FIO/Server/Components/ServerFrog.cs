@@ -208,14 +208,14 @@ namespace FIO.Server.Components
 
                                         if (variables.tongueDistance.InRangeExclusive(distance) && weighedMaxDistance < bestWeightedTongueRangeDistance)
                                         {
-                                            var messy = (serverFly.transform.position - transform.position);
-                                            messy.z = 0;
-                                            messy.Normalize();
+                                            var directionToFly = (serverFly.transform.position - transform.position);
+                                            directionToFly.z = 0;
+                                            directionToFly.Normalize();
 
                                             // Atan2 measures from +X. Subtracting 90 makes an
                                             // angle of 0 point along +Y, which matches the frog's
                                             // z rotation.
-                                            var rotY = Mathf.Atan2(messy.y, messy.x) * Mathf.Rad2Deg - 90;
+                                            var rotY = Mathf.Atan2(directionToFly.y, directionToFly.x) * Mathf.Rad2Deg - 90;
 											
                                             // A fly is only taken for an immediate tongue shot
                                             // when it is already within frogHeadCollectionMinAngle
@@ -273,8 +273,8 @@ namespace FIO.Server.Components
                                 {
                                     server.flies[bestFlyId].Congest(frogId);
 
-                                    var messy = new Vector3(server.flies[bestFlyId].transform.position.x, server.flies[bestFlyId].transform.position.y, 0) - transform.position;
-                                    collectionRotY = Mathf.Atan2(messy.y, messy.x) * Mathf.Rad2Deg - 90;
+                                    var directionToFly = new Vector3(server.flies[bestFlyId].transform.position.x, server.flies[bestFlyId].transform.position.y, 0) - transform.position;
+                                    collectionRotY = Mathf.Atan2(directionToFly.y, directionToFly.x) * Mathf.Rad2Deg - 90;
 
                                     targetFlyForCollectionId = bestFlyId;
                                     collectionOut = true;

@@ -491,20 +491,20 @@ namespace FIO.Server.Components
 
             //Calculate spawns.
             float halfMaxSpawn = Mathf.FloorToInt((game.worldSize / 2) / frogSpawnPointGap);
-            int tmp = -1;
+            int pointsPerSide = -1;
             for (int i = 1; i < halfMaxSpawn; i++)
             {
                 //value of x and y along this loop
-                tmp += 2;
+                pointsPerSide += 2;
 
                 //This loop ensures there are no gaps between spawn points
 
                 //Top side loop
                 float y = -i * frogSpawnPointGap;
-                // (tmp - 1) / 2 is integer division on an odd number, so it equals i - 1 exactly
-                // and the run starts i - 1 gaps left of centre.
-                float x = -((tmp - 1) / 2) * frogSpawnPointGap;
-                for (int j = 0; j < tmp; j++)
+                // (pointsPerSide - 1) / 2 is integer division on an odd number, so it equals i - 1
+                // exactly and the run starts i - 1 gaps left of centre.
+                float x = -((pointsPerSide - 1) / 2) * frogSpawnPointGap;
+                for (int j = 0; j < pointsPerSide; j++)
                 {
                     frogSpawnPoints.Add(new Vector2(x, y));
                     x += frogSpawnPointGap;
@@ -512,8 +512,8 @@ namespace FIO.Server.Components
 
                 //Bottom side loop
                 y = i * frogSpawnPointGap;
-                x = -((tmp - 1) / 2) * frogSpawnPointGap;
-                for (int j = 0; j < tmp; j++)
+                x = -((pointsPerSide - 1) / 2) * frogSpawnPointGap;
+                for (int j = 0; j < pointsPerSide; j++)
                 {
                     frogSpawnPoints.Add(new Vector2(x, y));
                     x += frogSpawnPointGap;
@@ -521,8 +521,8 @@ namespace FIO.Server.Components
 
                 //Left side loop
                 x = -i * frogSpawnPointGap;
-                y = -((tmp - 1) / 2) * frogSpawnPointGap;
-                for (int j = 0; j < tmp; j++)
+                y = -((pointsPerSide - 1) / 2) * frogSpawnPointGap;
+                for (int j = 0; j < pointsPerSide; j++)
                 {
                     frogSpawnPoints.Add(new Vector2(x, y));
                     y += frogSpawnPointGap;
@@ -530,8 +530,8 @@ namespace FIO.Server.Components
 
                 //Right side loop
                 x = i * frogSpawnPointGap;
-                y = -((tmp - 1) / 2) * frogSpawnPointGap;
-                for (int j = 0; j < tmp; j++)
+                y = -((pointsPerSide - 1) / 2) * frogSpawnPointGap;
+                for (int j = 0; j < pointsPerSide; j++)
                 {
                     frogSpawnPoints.Add(new Vector2(x, y));
                     y += frogSpawnPointGap;
@@ -576,18 +576,18 @@ namespace FIO.Server.Components
 
             //Calculate spawns.
             float halfMaxSpawn = Mathf.FloorToInt((game.worldSize / 2) / flySpawnPointGap);
-            int tmp = -1;
+            int pointsPerSide = -1;
             for (int i = 1; i < halfMaxSpawn; i++)
             {
                 //value of x and y along this loop
-                tmp += 2;
+                pointsPerSide += 2;
 
                 //This loop ensures there are no gaps between spawn points
 
                 //Top side loop
                 float y = -i * flySpawnPointGap;
-                float x = -((tmp - 1) / 2) * flySpawnPointGap;
-                for (int j = 0; j < tmp; j++)
+                float x = -((pointsPerSide - 1) / 2) * flySpawnPointGap;
+                for (int j = 0; j < pointsPerSide; j++)
                 {
                     flySpawnPoints.Add(new FlySpawnPoint(new Vector2(x, y)));
                     x += flySpawnPointGap;
@@ -595,8 +595,8 @@ namespace FIO.Server.Components
 
                 //Bottom side loop
                 y = i * flySpawnPointGap;
-                x = -((tmp - 1) / 2) * flySpawnPointGap;
-                for (int j = 0; j < tmp; j++)
+                x = -((pointsPerSide - 1) / 2) * flySpawnPointGap;
+                for (int j = 0; j < pointsPerSide; j++)
                 {
                     flySpawnPoints.Add(new FlySpawnPoint(new Vector2(x, y)));
                     x += flySpawnPointGap;
@@ -604,8 +604,8 @@ namespace FIO.Server.Components
 
                 //Left side loop
                 x = -i * flySpawnPointGap;
-                y = -((tmp - 1) / 2) * flySpawnPointGap;
-                for (int j = 0; j < tmp; j++)
+                y = -((pointsPerSide - 1) / 2) * flySpawnPointGap;
+                for (int j = 0; j < pointsPerSide; j++)
                 {
                     flySpawnPoints.Add(new FlySpawnPoint(new Vector2(x, y)));
                     y += flySpawnPointGap;
@@ -613,8 +613,8 @@ namespace FIO.Server.Components
 
                 //Right side loop
                 x = i * flySpawnPointGap;
-                y = -((tmp - 1) / 2) * flySpawnPointGap;
-                for (int j = 0; j < tmp; j++)
+                y = -((pointsPerSide - 1) / 2) * flySpawnPointGap;
+                for (int j = 0; j < pointsPerSide; j++)
                 {
                     flySpawnPoints.Add(new FlySpawnPoint(new Vector2(x, y)));
                     y += flySpawnPointGap;
@@ -664,12 +664,12 @@ namespace FIO.Server.Components
                     messages.RemoveAt(0);
                 }
 
-                string TMPmessage = string.Empty;
+                string consoleText = string.Empty;
                 foreach(string msg in messages)
                 {
-                    TMPmessage += "\n" + msg;
+                    consoleText += "\n" + msg;
                 }
-                text.text = TMPmessage;
+                text.text = consoleText;
             }
 
             //Spawn frogs in queue

@@ -54,9 +54,9 @@ namespace FIO.Server.Components {
             }
             if(Time.realtimeSinceStartup > nextLog) {
                 nextLog = Time.realtimeSinceStartup + logInteval;
-                string wo = "==== START LOG DATA ====\n";
-                wo += "==== END LOG DATA ====";
-                Log(wo);
+                string logData = "==== START LOG DATA ====\n";
+                logData += "==== END LOG DATA ====";
+                Log(logData);
             }
         }
 

@@ -251,7 +251,7 @@ namespace FIO.Server.PeerHandlers.Client {
                         ui.Lobby_Open_EndOfGame(stats);
                     }, 0.5f);
 
-					CComponents.Game.instance.IncremengCurrentGameCount();
+					CComponents.Game.instance.IncrementCurrentGameCount();
 
                     break;
                 case EventCode.revengeListUpdated:
@@ -285,14 +285,14 @@ namespace FIO.Server.PeerHandlers.Client {
             CComponents.UIManager ui = CComponents.UIManager.instance;
             switch(operationCode) {
                 case OperationCode.getRoomData:
-                    // Response is a rack type (0x00 frogs, 0x01 flies) then a count of records;
+                    // Response is a packet index (0x00 frogs, 0x01 flies) then a count of records;
                     // any other type is left unread.
-                    byte rackType = reader.ReadByte();
-                    short whatcount = reader.ReadShort();
-                    switch(rackType) {
+                    byte packetIndex = reader.ReadByte();
+                    short recordCount = reader.ReadShort();
+                    switch(packetIndex) {
                         case 0x00:
                             //frogs
-                            for(short i = 0; i < whatcount; i++) {
+                            for(short i = 0; i < recordCount; i++) {
                                 int id = reader.ReadInt();
                                 // Known or killed frogs still have their snapshot read to stay
                                 // aligned in the response.
@@ -320,7 +320,7 @@ namespace FIO.Server.PeerHandlers.Client {
 
                         case 0x01:
                             //flies
-                            for(short i = 0; i < whatcount; i++) {
+                            for(short i = 0; i < recordCount; i++) {
                                 //spawning flies
                                 int id = reader.ReadInt();
                                 if (game.flyKilledCollection.Contains(id) || game.flyCollection.ContainsKey(id)) {

@@ -57,14 +57,14 @@ namespace FIO.Server.PeerHandlers.Sub
 
                     // The game token is read before the request is built, because the reader is
                     // only valid during this call and the lambdas below run later.
-                    string traderToken = networkReader.ReadString();
+                    string lobbyGameToken = networkReader.ReadString();
 
                     Request request = new Request()
                     .secure(true)
                     .endpoint("/players/get_by_token_new");
 
                     Hashtable game_params = new Hashtable();
-                    game_params.Add("gameToken",traderToken);
+                    game_params.Add("gameToken",lobbyGameToken);
 
                     Api.Get(request
                         .parameters(game_params)
