@@ -1,15 +1,9 @@
 using Sybelor;
 using UnityEngine;
 using System;
-using Commons = FIO.Commons;
 using Sybelor.Internals;
-using Frogs = FIO.Frogs;
-using Flies = FIO.Flies;
-using Components = FIO.Frogs.Components;
-using IOCommon = FIO.Commons;
-using Helpers = FIO.Commons.Helpers;
-using FIOCommon = FIO.Commons;
-using CComponents = FIO.Commons.Components;
+using FIO.Commons.Components;
+using FIO.Commons.Enums;
 using FIO.Commons.Models;
 using FIO.Server.Helpers;
 
@@ -31,31 +25,30 @@ namespace FIO.Server.PeerHandlers.Client {
 
             // The emoticon button appears only when the player's emoticon setting is not
             // "disabled".
-            if(CComponents.Game.instance.player.emoticons != "disabled") CComponents.UIManager.instance.emoticonMenuButton.FadeIn();
+            if(Game.instance.player.emoticons != PlayerEmoticons.disabled) UIManager.instance.emoticonMenuButton.FadeIn();
         }
 
         public override void OnExpectedDisconnect() {
-            CComponents.UIManager.instance.emoticonMenuButton.FadeOut();
-			CComponents.UIManager.instance.EmoticonsMenu_Close();
+            UIManager.instance.emoticonMenuButton.FadeOut();
+			UIManager.instance.EmoticonsMenu_Close();
 
-            CComponents.UIManager.instance.gameTokenSet = false;
-            CComponents.UIManager.instance.lobbyGameToken = string.Empty;
+            UIManager.instance.gameTokenSet = false;
+            UIManager.instance.lobbyGameToken = string.Empty;
             Debug.Log("disconnected expectedly...");
         }
 
         public override void OnUnexpectedDisconnect() {
-            CComponents.UIManager.instance.emoticonMenuButton.FadeOut();
-            CComponents.UIManager.instance.EmoticonsMenu_Close();
-            CComponents.UIManager.instance.gameTokenSet = false;
-            CComponents.UIManager.instance.lobbyGameToken = string.Empty;
+            UIManager.instance.emoticonMenuButton.FadeOut();
+            UIManager.instance.EmoticonsMenu_Close();
+            UIManager.instance.gameTokenSet = false;
+            UIManager.instance.lobbyGameToken = string.Empty;
             Debug.Log("disconnected unexpectedly...");
         }
 
-        static Action fh;
         public override void OnEvent(EventCode eventCode, Reader networkReader, Channel channel) {
             int id;
-            CComponents.Game game = CComponents.Game.instance;
-            CComponents.UIManager ui = CComponents.UIManager.instance;
+            Game game = Game.instance;
+            UIManager ui = UIManager.instance;
             switch(eventCode) {
                 case EventCode.emoticon:
                     // All four values are read before any filtering so the reader is fully
@@ -64,20 +57,20 @@ namespace FIO.Server.PeerHandlers.Client {
                     int pid = networkReader.ReadInt();
                     byte emoticon = networkReader.ReadByte();
                     id = networkReader.ReadInt();
-                    if (CComponents.Game.instance.player.emoticons != "disabled")
+                    if (Game.instance.player.emoticons != PlayerEmoticons.disabled)
                     {
-                        switch (CComponents.Game.instance.player.emoticons)
+                        switch (Game.instance.player.emoticons)
                         {
-                            case "all":
-                                CComponents.UIManager.instance.Emoticons_AddLiveEntry(name, pid, emoticon);
+                            case PlayerEmoticons.all:
+                                UIManager.instance.Emoticons_AddLiveEntry(name, pid, emoticon);
                                 if (game.frogCollection.ContainsKey(id))
                                     game.frogCollection[id].OnEmoticon(emoticon);
                                 break;
-                            case "friends_only":
+                            case PlayerEmoticons.friends_only:
                                 // In friends-only mode the player's own emoticons still show.
-                                if (game.friendPlayerids.Contains(pid) || CComponents.Game.instance.player.id == pid)
+                                if (game.friendPlayerids.Contains(pid) || Game.instance.player.id == pid)
                                 {
-                                    CComponents.UIManager.instance.Emoticons_AddLiveEntry(name, pid, emoticon);
+                                    UIManager.instance.Emoticons_AddLiveEntry(name, pid, emoticon);
                                     if (game.frogCollection.ContainsKey(id))
                                         game.frogCollection[id].OnEmoticon(emoticon);
                                 }
@@ -90,7 +83,7 @@ namespace FIO.Server.PeerHandlers.Client {
                     // Disconnect first so no more events arrive while the dialog is open.
                     Disconnect();
                     ui.Dialog_Open("Oops! Something went wrong...", "It looks like you are trying to play Frogar.io on more than one device using the same player account. It is only possible to play Frogar.io on one account at a time. Please close the game and try again.", delegate {
-                        FIO.Commons.Components.Game.Quit();
+                        Game.Quit();
                     }, "Close");
                     break;
 
@@ -136,8 +129,7 @@ namespace FIO.Server.PeerHandlers.Client {
 
                     //frog already exists in game, so list it in the frogCollection and assign local data
 
-                    Frogs.Components.Frog frog;
-                    frog = game.ConsumeFrog();
+                    Frogs.Components.Frog frog = game.ConsumeFrog();
 
                     game.frogCollection[id] = frog;
                     
@@ -232,7 +224,7 @@ namespace FIO.Server.PeerHandlers.Client {
                     } //no else here, because flies are being sent to every player immediately on spawn atm
                     break;
 
-                case Sybelor.EventCode.pointsUpdated:
+                case EventCode.pointsUpdated:
                     id = networkReader.ReadInt();
                     if(game.frogCollection.ContainsKey(id))
                         game.frogCollection[id].OnPointsUpdated(networkReader.ReadInt(), networkReader.ReadFloat());
@@ -247,11 +239,11 @@ namespace FIO.Server.PeerHandlers.Client {
 
                     // End-of-game lobby opens after a 0.5 second delay; the game count goes up
                     // right away.
-                    Commons.Components.Game.Queue(delegate {
+                    Game.Queue(delegate {
                         ui.Lobby_Open_EndOfGame(stats);
                     }, 0.5f);
 
-					CComponents.Game.instance.IncrementCurrentGameCount();
+					Game.instance.IncrementCurrentGameCount();
 
                     break;
                 case EventCode.revengeListUpdated:
@@ -281,8 +273,8 @@ namespace FIO.Server.PeerHandlers.Client {
         }
 
         public override void OnOperationResponse(OperationCode operationCode, Reader reader, Channel channel, string error = "") {
-            CComponents.Game game = CComponents.Game.instance;
-            CComponents.UIManager ui = CComponents.UIManager.instance;
+            Game game = Game.instance;
+            UIManager ui = UIManager.instance;
             switch(operationCode) {
                 case OperationCode.getRoomData:
                     // Response is a packet index (0x00 frogs, 0x01 flies) then a count of records;
