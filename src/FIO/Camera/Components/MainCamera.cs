@@ -70,7 +70,7 @@ namespace FIO.Camera.Components {
 
 		void Start () {
 			game = Game.instance;
-			var tapGo = (GameObject)Instantiate(tapIconPrefab);
+			var tapGo = Instantiate(tapIconPrefab);
 			tapIcon = tapGo.GetComponent<SpriteRenderer>();
 			tapIcon.transform.localScale = Vector3.one * tapIconSize;
 		}

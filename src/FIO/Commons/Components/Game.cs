@@ -304,7 +304,7 @@ namespace FIO.Commons.Components {
                 return frog;
             }
 
-            return ((GameObject)GameObject.Instantiate(this.frogPrefab)).GetComponent<FIO.Frogs.Components.Frog>();
+            return GameObject.Instantiate(this.frogPrefab).GetComponent<FIO.Frogs.Components.Frog>();
         }
 
         public Fly ConsumeFly() {
@@ -316,7 +316,7 @@ namespace FIO.Commons.Components {
                 return fly;
             }
 
-            return ((GameObject)GameObject.Instantiate(this.flyPrefab)).GetComponent<Fly>();
+            return GameObject.Instantiate(this.flyPrefab).GetComponent<Fly>();
         }
         #endregion
 

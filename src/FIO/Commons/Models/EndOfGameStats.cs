@@ -36,11 +36,11 @@ namespace FIO.Commons.Models {
             if (killerPlayername.Length <= 0)
             {
                 // Numbers use the n0 format, so 12345 shows as 12,345 in the current culture.
-                return "You scored <b>" + string.Format("{0:n0}", (pointsEarned)) + "</b> points, and were killed by <b><color=#FF7900FF>Unknown</color></b>";
+                return "You scored <b>" + string.Format("{0:n0}", pointsEarned) + "</b> points, and were killed by <b><color=#FF7900FF>Unknown</color></b>";
             }
             else
             {
-                return "You scored <b>" + string.Format("{0:n0}", (pointsEarned)) + "</b> points, and were killed by";
+                return "You scored <b>" + string.Format("{0:n0}", pointsEarned) + "</b> points, and were killed by";
             }
         }
 
@@ -58,11 +58,11 @@ namespace FIO.Commons.Models {
             {
                 if (pointsEarned > bestPointsToday)
                 {
-                    return "You've set a new daily best of <b>" + string.Format("{0:n0}", (pointsEarned)) + "</b>!";
+                    return "You've set a new daily best of <b>" + string.Format("{0:n0}", pointsEarned) + "</b>!";
                 }
                 else
                 {
-                    return "Your best score today is <b>" + string.Format("{0:n0}", (bestPointsToday)) + "</b>.";
+                    return "Your best score today is <b>" + string.Format("{0:n0}", bestPointsToday) + "</b>.";
                 }
             }
         }
@@ -80,11 +80,11 @@ namespace FIO.Commons.Models {
             {
                 if (pointsEarned > bestPointsAllTime)
                 {
-                    return "You've set a new best-ever score of <b>" + string.Format("{0:n0}", (pointsEarned)) + "</b>!";
+                    return "You've set a new best-ever score of <b>" + string.Format("{0:n0}", pointsEarned) + "</b>!";
                 }
                 else
                 {
-                    return "Your best score of all time is <b>" + string.Format("{0:n0}", (bestPointsAllTime)) + "</b>.";
+                    return "Your best score of all time is <b>" + string.Format("{0:n0}", bestPointsAllTime) + "</b>.";
                 }
             }
         }

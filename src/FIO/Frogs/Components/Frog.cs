@@ -241,7 +241,7 @@ namespace FIO.Frogs.Components {
 			}
 
 			revenge = game.revengeList.ContainsKey(frogData.playerId);
-			friend = game.friendPlayerids.Contains(frogData.playerId) && (frogData.playerId != FIO.Commons.Components.Game.instance.player.id);
+			friend = game.friendPlayerids.Contains(frogData.playerId) && (frogData.playerId != Game.instance.player.id);
 
 			// Friend colouring takes precedence over revenge. Neither branch checks mapIcon or
 			// nameplate for null, so both depend on OnSpawn having run.
@@ -369,7 +369,7 @@ namespace FIO.Frogs.Components {
 
 					transform.localScale = Vector3.Lerp(transform.localScale, new Vector3(variables.size, variables.size, 1f), Time.deltaTime);
 
-					if (frogData.playerId == FIO.Commons.Components.Game.instance.player.id) {
+					if (frogData.playerId == Game.instance.player.id) {
 
 						game.SetCurrentFrogSizeNormalized(variables.sizeNormalized);
 					}
@@ -462,7 +462,7 @@ namespace FIO.Frogs.Components {
 		/// </summary>
 		public bool IsVisible() {
 
-			return visibleSprites.Any(x => x.isVisible == true);
+			return visibleSprites.Any(x => x.isVisible);
 		}
 
 		/// <summary>
@@ -537,7 +537,7 @@ namespace FIO.Frogs.Components {
 
 							if (rotationDelta > 0.1f) {
 
-								loopVolume = frogData.playerId == FIO.Commons.Components.Game.instance.player.id ? 1f : 0.5f;
+								loopVolume = frogData.playerId == Game.instance.player.id ? 1f : 0.5f;
 
 								if (frogAnimator.spriteSheetAnimator.GetCurrentAnimationIndex() != 5) {
 									frogAnimator.spriteSheetAnimator.Loop(5, variables.rotationAnimationSpeed);
@@ -549,7 +549,7 @@ namespace FIO.Frogs.Components {
 							}
 							else if (rotationDelta < -0.1f) {
 
-								loopVolume = frogData.playerId == FIO.Commons.Components.Game.instance.player.id ? 1f : 0.5f;
+								loopVolume = frogData.playerId == Game.instance.player.id ? 1f : 0.5f;
 
 								if (frogAnimator.spriteSheetAnimator.GetCurrentAnimationIndex() != 4) {
 									frogAnimator.spriteSheetAnimator.Loop(4, variables.rotationAnimationSpeed);
@@ -684,7 +684,7 @@ namespace FIO.Frogs.Components {
 		}
 
 		/// <summary>
-		/// This must run after frameData is filled in for a new or reused creature. Every per-life
+		/// This must run after frogData is filled in for a new or reused creature. Every per-life
 		/// field is reset here because pooled instances keep their old values.
 		/// </summary>
 		public void OnSpawn() {
@@ -712,7 +712,7 @@ namespace FIO.Frogs.Components {
 			oldFlies = 0;
 
 			transform.position = new Vector3(frogData.currentPosX, frogData.currentPosY);
-			transform.eulerAngles = new Vector3(0f, 0f, (float) frogData.rotY);
+			transform.eulerAngles = new Vector3(0f, 0f, frogData.rotY);
 			oldRotY = frogData.rotY;
 			targetRotY = frogData.rotY;
 
@@ -783,7 +783,7 @@ namespace FIO.Frogs.Components {
 				frogAnimator.spriteRenderer.sortingLayerName = "frogs";
 				visibleSprites.Add(frogAnimator.spriteRenderer);
 				
-				if (frogData.playerId == FIO.Commons.Components.Game.instance.player.id) {
+				if (frogData.playerId == Game.instance.player.id) {
 
 					foreach (SpriteRenderer s in visibleSprites) {
 						s.color = new Color(s.color.r, s.color.g, s.color.b, 1f);
@@ -808,7 +808,7 @@ namespace FIO.Frogs.Components {
 			transform.localScale = new Vector3(variables.size, variables.size, 1f);
 
 			//setup controlling frogs
-			if (frogData.playerId == FIO.Commons.Components.Game.instance.player.id) {
+			if (frogData.playerId == Game.instance.player.id) {
 
 				oneShotAudioSource.volume = 1f;
 				oldFlies = frogData.flies;
@@ -843,9 +843,9 @@ namespace FIO.Frogs.Components {
 			mapIcon.gameObject.SetActive(false);
 			nameplate.gameObject.SetActive(false);
 
-			if (spawnSplat == true) {
+			if (spawnSplat) {
 
-				GameObject s = (GameObject) Instantiate(game.frogDeathPrefab, new Vector3(posX, posY, 0f), Quaternion.Euler(0, 0, Random.Range(0f, 359f)));
+				GameObject s = Instantiate(game.frogDeathPrefab, new Vector3(posX, posY, 0f), Quaternion.Euler(0, 0, Random.Range(0f, 359f)));
 				s.transform.localScale = Vector3.one * variables.size * 10;
 				s.GetComponent<SpriteRenderer>().color = frogAnimator.deathColor;
 			}
@@ -861,7 +861,7 @@ namespace FIO.Frogs.Components {
 				}
 			}
 
-			if (frogData.playerId == FIO.Commons.Components.Game.instance.player.id) {
+			if (frogData.playerId == Game.instance.player.id) {
 				ui.displayFrogNames = false;
 				ui.LiveRanking_Close();
 				ui.Score_Close();
@@ -933,7 +933,7 @@ namespace FIO.Frogs.Components {
 			// range.
 			variables.Update(game.frogSize.Clamp(game.frogSize.min + (frogData.flies * game.frogFliesToSizeMult)), false);
 
-			if (frogData.playerId == FIO.Commons.Components.Game.instance.player.id) {
+			if (frogData.playerId == Game.instance.player.id) {
 
 				if (frogData.flies != oldFlies) {
 
@@ -957,7 +957,7 @@ namespace FIO.Frogs.Components {
 				v.sortingOrder = sortOrder;
 			}
 
-			if (frogData.playerId == FIO.Commons.Components.Game.instance.player.id) {
+			if (frogData.playerId == Game.instance.player.id) {
 
 				mapIcon.mapIcon.sortingOrder = Mathf.RoundToInt(game.frogSize.max + 1);
 			}

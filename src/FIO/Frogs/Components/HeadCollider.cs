@@ -117,7 +117,6 @@ namespace FIO.Frogs.Components
 
 					// When both frogs target each other, both die and neither gets a kill,
 					// multiplier or revenge entry.
-					float bothCollideAddMult = frog.game.frogKillSizeToMultiplierAdd;
 
 					// other is directly targeting this - this frog is killed and other frog adds multiplier
 					if (otherTargetted)
@@ -172,9 +171,7 @@ namespace FIO.Frogs.Components
 							// regular add to multiplier
 							else
 							{
-								// This is numerically identical to the regular kill multiplier
-								// used above.
-								frog.AddMultiplier(otherFrog.variables.size * bothCollideAddMult);
+								frog.AddMultiplier(otherFrog.variables.size * frog.game.frogKillSizeToMultiplierAdd);
 							}
 
 							// add revenge for other frog from this frog killing them

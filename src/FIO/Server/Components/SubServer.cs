@@ -125,9 +125,7 @@ namespace FIO.Server.Components
 
                 return frog;
             }
-            ServerFrog newFrog = GameObject.Instantiate(serverFrogPrefab).GetComponent<ServerFrog>();
-
-            return newFrog;
+            return GameObject.Instantiate(serverFrogPrefab).GetComponent<ServerFrog>();
         }
 
         public ServerFly ConsumeFly()
@@ -141,9 +139,7 @@ namespace FIO.Server.Components
                 return fly;
             }
 
-            ServerFly newFly = GameObject.Instantiate(serverFlyPrefab).GetComponent<ServerFly>();
-
-            return newFly;
+            return GameObject.Instantiate(serverFlyPrefab).GetComponent<ServerFly>();
         }
 
         private void Awake()
@@ -311,7 +307,7 @@ namespace FIO.Server.Components
                         .endpoint("/users/authenticate")
                             .onSuccess((data) =>
                             {
-                                if((bool)data["data"] == true)
+                                if((bool)data["data"])
                                 {
                                     loggedIntoSellerel = true;
                                     AddMessage("Existing login validated.");
@@ -861,8 +857,8 @@ namespace FIO.Server.Components
                             writer.WriteByte((byte)liveRankingDataToSend.Count);
                             foreach (Dictionary<byte, object> item in liveRankingDataToSend)
                             {
-                                writer.WriteInt((int)item[(byte)0]);
-                                writer.WriteInt((int)item[(byte)1]);
+                                writer.WriteInt((int)item[0]);
+                                writer.WriteInt((int)item[1]);
                             }
                             // Unreliable is acceptable because a fresh ranking follows every
                             // liveRankingUpdateInterval.

@@ -43,7 +43,7 @@ namespace FIO.UI.Components.Players
       // The spinner is shown only on first load. Later pages keep the old rows until replaced.
       if (this.loadedEntries.Count == 0)
       {
-        GameObject spinner = (GameObject)GameObject.Instantiate(UIManager.instance.loaderPrefab);
+        GameObject spinner = GameObject.Instantiate(UIManager.instance.loaderPrefab);
         spinner.transform.SetParent(data.transform);
         spinner.transform.localScale = Vector3.one;
         this.loadedEntries.Add(spinner);
@@ -86,7 +86,7 @@ namespace FIO.UI.Components.Players
         int loadedItems = 0;
         foreach (GameListData game in games)
         {
-          GameObject go = (GameObject)GameObject.Instantiate(UIManager.instance.playersGameListEntryPrefab);
+          GameObject go = GameObject.Instantiate(UIManager.instance.playersGameListEntryPrefab);
           go.transform.SetParent(this.data.transform);
           go.transform.localScale = Vector3.one;
           this.loadedEntries.Add(go);
@@ -109,7 +109,7 @@ namespace FIO.UI.Components.Players
           // Example: with limit 5 and 3 games, 2 fillers are added.
           for (; loadedItems < this.limit; loadedItems++)
           {
-            GameObject go = (GameObject)GameObject.Instantiate(UIManager.instance.playersGameListFiller);
+            GameObject go = GameObject.Instantiate(UIManager.instance.playersGameListFiller);
             go.transform.SetParent(this.data.transform);
             go.transform.localScale = Vector3.one;
             this.loadedEntries.Add(go);
@@ -118,7 +118,7 @@ namespace FIO.UI.Components.Players
         else
         {
           // Add 'nothing to display so it is clear the list is simply empty.
-          GameObject go = (GameObject)GameObject.Instantiate(UIManager.instance.nothingToDisplayPrefab);
+          GameObject go = GameObject.Instantiate(UIManager.instance.nothingToDisplayPrefab);
           go.transform.SetParent(this.data.transform);
           go.transform.localScale = Vector3.one;
           this.loadedEntries.Add(go);

@@ -75,7 +75,7 @@ namespace FIO.UI.Components.Players
       // reply.
       if (this.loadedEntries.Count <= 0)
       {
-        GameObject spinner = (GameObject)GameObject.Instantiate(UIManager.instance.loaderPrefab);
+        GameObject spinner = GameObject.Instantiate(UIManager.instance.loaderPrefab);
         spinner.transform.SetParent(this.data.transform);
         spinner.transform.localScale = Vector3.one;
         this.loadedEntries.Add(spinner);
@@ -173,7 +173,7 @@ namespace FIO.UI.Components.Players
         int loadedItems = 0;
         foreach (LeaderboardData boardEntry in boardEntries)
         {
-          GameObject go = (GameObject)GameObject.Instantiate(UIManager.instance.playersLeaderboardDataEntryPrefab);
+          GameObject go = GameObject.Instantiate(UIManager.instance.playersLeaderboardDataEntryPrefab);
           go.transform.SetParent(this.data.transform);
           go.transform.localScale = Vector3.one;
           this.loadedEntries.Add(go);
@@ -202,7 +202,7 @@ namespace FIO.UI.Components.Players
           // Example: with limit 10 and 4 rows, 6 fillers are added.
           for (; loadedItems < this.limit; loadedItems++)
           {
-            GameObject go = (GameObject)GameObject.Instantiate(UIManager.instance.playersLeaderboardFillerPrefab);
+            GameObject go = GameObject.Instantiate(UIManager.instance.playersLeaderboardFillerPrefab);
             go.transform.SetParent(this.data.transform);
             go.transform.localScale = Vector3.one;
             this.loadedEntries.Add(go);
@@ -211,7 +211,7 @@ namespace FIO.UI.Components.Players
         else
         {
           // Add 'nothing to display so it is clear the list is simply empty.
-          GameObject go = (GameObject)GameObject.Instantiate(UIManager.instance.nothingToDisplayPrefab);
+          GameObject go = GameObject.Instantiate(UIManager.instance.nothingToDisplayPrefab);
           go.transform.SetParent(this.data.transform);
           go.transform.localScale = Vector3.one;
           this.loadedEntries.Add(go);
