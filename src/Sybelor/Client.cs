@@ -322,7 +322,7 @@ namespace Sybelor
 				onDisconnect = null;
 			}
 			// A disconnect while still connecting is reported as a timeout to onConnectFailed.
-			if (connecting == true)
+			if (connecting)
 			{
 				connecting = false;
 				if (onConnectFailed != null)

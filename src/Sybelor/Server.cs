@@ -108,10 +108,7 @@ namespace Sybelor
                         switch (dataEvent)
                         {
                             case DataEventType.request:
-                               
-                                    OnOperationRequest(receiveConnectionId, (Channel)chnId);
-                               
-
+                                OnOperationRequest(receiveConnectionId, (Channel)chnId);
                                 break;
                         }
                         break;
@@ -393,9 +390,6 @@ namespace Sybelor
 
                 //peer handles his own logic
                 peerHandler.IOnDisconnect();
-                peerHandler = null;
-
-
             }
 
         }

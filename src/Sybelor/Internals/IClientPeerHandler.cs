@@ -9,8 +9,8 @@ namespace Sybelor.Internals
     public abstract class IClientPeerHandler
 	{
 		public Client client;
-		public int networkId { get { return client.networkId; } private set { } }
-		public bool isConnected { get { return client.isConnected; } private set { } }
+		public int networkId { get { return client.networkId; } }
+		public bool isConnected { get { return client.isConnected; } }
 
 		public void Connect(string ipAddress, int port, Action onConnect = null, Action<string> onFailedToConnect = null)
 		{

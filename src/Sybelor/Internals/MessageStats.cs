@@ -66,7 +66,7 @@ namespace Sybelor.Internals
 		{
 			if (totalMessagesIn > 0)
 			{
-				return ((float)totalBytesIn / (float)totalMessagesIn).ToString("0.00");
+				return ((float)totalBytesIn / totalMessagesIn).ToString("0.00");
 			}
 			return "0.00";
 		}
@@ -75,7 +75,7 @@ namespace Sybelor.Internals
 		{
 			if (totalMessagesOut > 0)
 			{
-				return ((float)totalBytesOut / (float)totalMessagesOut).ToString("0.00");
+				return ((float)totalBytesOut / totalMessagesOut).ToString("0.00");
 			}
 			return "0.00";
 		}
@@ -87,7 +87,7 @@ namespace Sybelor.Internals
 		{
 			if (getLifeTime() > 0)
 			{
-				return ((float)totalBytesIn / (float)getLifeTime()).ToString("0.00");
+				return (totalBytesIn / getLifeTime()).ToString("0.00");
 			}
 			return "0.00";
 		}
@@ -96,7 +96,7 @@ namespace Sybelor.Internals
 		{
 			if (getLifeTime() > 0)
 			{
-				return ((float)totalBytesOut / (float)getLifeTime()).ToString("0.00");
+				return (totalBytesOut / getLifeTime()).ToString("0.00");
 			}
 			return "0.00";
 		}
