@@ -230,15 +230,15 @@ namespace Sellerel
             // Clears the busy flag before parsing so a bad response cannot stall the queue.
             yield return www.Send();
             this.processingRequest = false;
-            JsonData m;
+            JsonData response;
             try
             {
-                m = JsonMapper.ToObject(www.downloadHandler.text);
+                response = JsonMapper.ToObject(www.downloadHandler.text);
                 // Expects every response to carry a boolean "error"; a missing field or non-JSON
                 // lands in the catch with the HTTP status.
-                if ((bool)m["error"])
+                if ((bool)response["error"])
                 {
-                    request.callOnErrorAndComplete((string)m["error_message"], www.responseCode);
+                    request.callOnErrorAndComplete((string)response["error_message"], www.responseCode);
                     yield break;
                 }
             } catch(Exception e)
@@ -251,7 +251,7 @@ namespace Sellerel
             }
             // Outside the try, so an exception in the caller's handler is not reported as a
             // server error after the success.
-            request.callOnSuccessAndComplete(m);
+            request.callOnSuccessAndComplete(response);
         }
 
         /// <summary>
